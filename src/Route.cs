@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using System.Collections.Generic;
-using Mapbox.Json;
 using System.IO;
 using System.Linq;
 using UnityEngine.MatrixExtensions;

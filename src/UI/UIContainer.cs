@@ -13,7 +13,6 @@ using Assets.Scripts.UI.Splits;
 using Assets.Scripts.UI.SecondaryView;
 using Assets.Scripts.Utils.Log;
 using Assets.Scripts.Utils.UI;
-using Mapbox.VectorTile.Geometry;
 using UnityEngine;
 using UnityEngine.UI;
 

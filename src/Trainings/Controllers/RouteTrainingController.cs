@@ -3,18 +3,14 @@ using Assets.Scripts.Messaging;
 using Assets.Scripts.Maths;
 using Assets.Scripts.Maths.Spline;
 using Assets.Scripts.Map;
-using Assets.Scripts.Messaging.CoreMessages;
 using Assets.Scripts.Messaging.Data;
 using Assets.Scripts.Network;
 using Assets.Scripts.Riders;
 using Assets.Scripts.Routes;
 using Assets.Scripts.Routes.Splits;
-using Assets.Scripts.Routes.OSM;
 using Assets.Scripts.UI;
 using Assets.Scripts.UI.Statistics;
-using Assets.Scripts.UI.TrainingInfo;
 using Assets.Scripts.Utils.Timestamp;
-using Assets.Scripts.Utils.Uri;
 using Mp4Reader;
 using MPCommon;
 using RenderHeads.Media.AVProVideo;
@@ -28,10 +24,7 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using UnityEngine.Video;
 using UnityEngine.Rendering;
-using Assets.Scripts.Routes.Splits.SplitGenerators;
-using Assets.Scripts.Routes.Signs.ApiResults;
 using Assets.Scripts.Utils;
-using Assets.Scripts.Riders.GhostRiders;
 
 namespace Assets.Scripts.Trainings.Controllers
 {
@@ -1352,7 +1345,7 @@ namespace Assets.Scripts.Trainings.Controllers
 
                 if (IsAR)
                 {
-                    GameObject riderObject = GameObject.Instantiate(rider.Sex == GenderType.Male ? malePrefab : femalePrefab, transform);
+                    GameObject riderObject = GameObject.Instantiate(rider.Sex == Sex.Male ? malePrefab : femalePrefab, transform);
                     riderObject.SetActive(IsVideoActive);
 
                     RouteRiderController controller = riderObject.GetComponent<RouteRiderController>();
@@ -1395,7 +1388,7 @@ namespace Assets.Scripts.Trainings.Controllers
 
             if (IsAR)
             {
-                GameObject riderObject = GameObject.Instantiate(rider.Sex == GenderType.Male ? malePrefab : femalePrefab, transform);
+                GameObject riderObject = GameObject.Instantiate(rider.Sex == Sex.Male ? malePrefab : femalePrefab, transform);
                 riderObject.SetActive(IsVideoActive);
 
                 RouteRiderController controller = riderObject.GetComponent<RouteRiderController>();
@@ -1476,7 +1469,7 @@ namespace Assets.Scripts.Trainings.Controllers
 
             if (IsAR)
             {
-                GameObject riderObject = GameObject.Instantiate(rider.Sex == GenderType.Male ? malePrefab : femalePrefab, transform);
+                GameObject riderObject = GameObject.Instantiate(rider.Sex == Sex.Male ? malePrefab : femalePrefab, transform);
                 riderObject.SetActive(IsVideoActive);
 
                 RouteRiderController controller = riderObject.GetComponent<RouteRiderController>();

@@ -170,7 +170,7 @@ namespace Assets.Scripts.UI.AltitudeCharts
                 return;
             }
 
-            Splits.SplitResult[] splits = trainingController.Splits;
+            Routes.Splits.SplitResult[] splits = trainingController.Splits;
             // With no splits nothing is rebuilt and UpdateSplits tries again next frame.
             if (splits == null || splits.Length == 0)
             {
@@ -179,7 +179,7 @@ namespace Assets.Scripts.UI.AltitudeCharts
 
             DestroySplits();
 
-            foreach (Splits.SplitResult split in splits)
+            foreach (Routes.Splits.SplitResult split in splits)
             {
                 // Markers use the same normalised x and y mapping as rider pins and the progress
                 // icon.

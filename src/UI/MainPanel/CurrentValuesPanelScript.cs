@@ -5,7 +5,6 @@ using Assets.Scripts.Trainings;
 using Assets.Scripts.Trainings.Samples;
 using Assets.Scripts.Utils.Formatters;
 using Assets.Scripts.Utils.Log;
-using Assets.Scripts.Utils.Serialization;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,0 +1,61 @@
+using System;
+using System.Collections;
+using System.Net.Http;
+using System.Threading.Tasks;
+using UnityEngine;
+
+namespace Assets.Scripts.Network
+{
+    /// <summary>
+    /// Downloads the riders' avatars.
+    /// </summary>
+    public static class DownloadManager
+    {
+        /// <summary>
+        /// Sizes of avatar, numbered as the callers pass them.
+        /// </summary>
+        public enum AvatarSize { Small = 1 }
+
+        /// <summary>
+        /// The avatar service's address; a user's avatar is at this address followed by the user's ID.
+        /// </summary>
+        public static string AvatarBaseUrl = "";
+
+        /// <summary>
+        /// Side in pixels of the texture given for a downloaded avatar.
+        /// </summary>
+        private const int AvatarPixels = 64;
+
+        private static readonly HttpClient client = new HttpClient();
+
+        /// <summary>
+        /// The avatar address of a user.
+        /// </summary>
+        public static string GetAvatarUrl(int userId)
+        {
+            return AvatarBaseUrl + userId;
+        }
+
+        /// <summary>
+        /// Downloads the avatar in the background and calls back with a texture, or with null and the error.
+        /// No image decoder is at hand: a downloaded avatar gives a blank AvatarPixels-square texture.
+        /// </summary>
+        /// <param name="size">The AvatarSize wanted.</param>
+        public static IEnumerator LoadAvatarCoroutine(string url, Action<Texture2D, string> callback, int size)
+        {
+            Task<byte[]> download = Task.Run(() => client.GetByteArrayAsync(url));
+            while (!download.IsCompleted)
+            {
+                yield return null;
+            }
+
+            if (!download.IsCompletedSuccessfully)
+            {
+                callback(null, download.Exception?.GetBaseException().Message ?? "download canceled");
+                yield break;
+            }
+
+            callback(new Texture2D(AvatarPixels, AvatarPixels, TextureFormat.RGBA32, false, false), null);
+        }
+    }
+}

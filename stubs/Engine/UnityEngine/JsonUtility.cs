@@ -1,0 +1,46 @@
+// Stand-in of the Unity engine's JsonUtility, handing on to Newtonsoft.Json: public and
+// [SerializeField] fields are written and read, properties are not.
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Serialization;
+
+namespace UnityEngine
+{
+    /// <summary>JSON of serializable objects.</summary>
+    public static class JsonUtility
+    {
+        private static readonly JsonSerializerSettings settings = new JsonSerializerSettings
+        {
+            ContractResolver = new FieldResolver(), DateParseHandling = DateParseHandling.None
+        };
+
+        /// <summary>The object's fields as JSON.</summary>
+        public static string ToJson(object obj) => JsonConvert.SerializeObject(obj, settings);
+
+        /// <summary>A new T with the fields read from json.</summary>
+        public static T FromJson<T>(string json) => JsonConvert.DeserializeObject<T>(json, settings);
+
+        private sealed class FieldResolver : DefaultContractResolver
+        {
+            protected override IList<JsonProperty> CreateProperties(Type type, MemberSerialization memberSerialization)
+            {
+                List<JsonProperty> properties = new List<JsonProperty>();
+                for (Type t = type; t is not null && t != typeof(object); t = t.BaseType)
+                {
+                    foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    {
+                        if (!f.IsDefined(typeof(NonSerializedAttribute)) && (f.IsPublic || f.IsDefined(typeof(SerializeField))))
+                        {
+                            JsonProperty p = CreateProperty(f, memberSerialization);
+                            p.Readable = p.Writable = true;
+                            properties.Add(p);
+                        }
+                    }
+                }
+                return properties;
+            }
+        }
+    }
+}
