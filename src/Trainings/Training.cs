@@ -6,7 +6,7 @@ namespace Assets.Scripts.Trainings
 
     /// <summary>
     /// State of one training (warm-up, main ride or cool-down) and its timer. The controllers move
-    /// it: NeverStarted -> Prepare -> Prepared -> Start -> Running <-> Pause/Resume -> Finish.
+    /// it: NeverStarted (or Prepared) -> Start -> Running <-> Pause/Resume -> Finish.
     /// Calls that do not fit the current state are ignored.
     /// </summary>
     public class Training
@@ -21,7 +21,10 @@ namespace Assets.Scripts.Trainings
         public TrainingState State { get; private set; } = TrainingState.NeverStarted;
         public TrainingTimer Timer { get; } = new TrainingTimer();
 
-        public bool IsPrepared { get { return State == TrainingState.Prepared; } }
+        /// <summary>
+        /// Ready to start and not started yet.
+        /// </summary>
+        public bool IsPrepared { get { return State == TrainingState.NeverStarted || State == TrainingState.Prepared; } }
         public bool IsRunning { get { return State == TrainingState.Running; } }
         public bool IsPaused { get { return State == TrainingState.Paused; } }
         public bool IsFinished { get { return State == TrainingState.Finished; } }
@@ -38,17 +41,6 @@ namespace Assets.Scripts.Trainings
         /// Seconds of running, pauses left out.
         /// </summary>
         public double RunningTime { get { return Timer.ElapsedAtTotal(Timer.Total); } }
-
-        /// <summary>
-        /// NeverStarted -> Prepared: ready, waiting for the rider to start.
-        /// </summary>
-        public void Prepare()
-        {
-            if (State == TrainingState.NeverStarted)
-            {
-                SetState(TrainingState.Prepared);
-            }
-        }
 
         /// <summary>
         /// NeverStarted or Prepared -> Running; the timer starts at zero.

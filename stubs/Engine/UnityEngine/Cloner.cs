@@ -75,9 +75,16 @@ namespace UnityEngine
         /// [Serializable] and engine classes are copied.</summary>
         private static object Value(object value, Dictionary<object, object> map)
         {
-            if (value is null || value is string || value.GetType().IsValueType)
+            if (value is null || value is string || value.GetType().IsPrimitive || value.GetType().IsEnum)
             {
                 return value;
+            }
+            if (value.GetType().IsValueType)
+            {
+                // A struct is copied field by field, so its references into the tree point at the copies.
+                object boxed = RuntimeHelpers.GetUninitializedObject(value.GetType());
+                CopyFields(value, boxed, value.GetType(), map);
+                return boxed;
             }
             if (map.TryGetValue(value, out object copy))
             {

@@ -20,7 +20,35 @@ namespace UnityEngine
         public static string ToJson(object obj) => JsonConvert.SerializeObject(obj, settings);
 
         /// <summary>A new T with the fields read from json.</summary>
-        public static T FromJson<T>(string json) => JsonConvert.DeserializeObject<T>(json, settings);
+        public static T FromJson<T>(string json)
+        {
+            T result = JsonConvert.DeserializeObject<T>(json, settings);
+            Fill(result);
+            return result;
+        }
+
+        /// <summary>As the engine's serializer, a missing field of a [Serializable] class gets a new empty object.</summary>
+        private static void Fill(object obj)
+        {
+            if (obj is null)
+            {
+                return;
+            }
+            for (Type t = obj.GetType(); t is not null && t != typeof(object); t = t.BaseType)
+            {
+                foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.DeclaredOnly))
+                {
+                    Type type = f.FieldType;
+                    if (type.IsClass && !type.IsAbstract && type != typeof(string) && !type.IsArray && !type.IsGenericType
+                        && type.IsDefined(typeof(SerializableAttribute), false) && type.Assembly != typeof(object).Assembly)
+                    {
+                        object value = f.GetValue(obj) ?? Activator.CreateInstance(type, true);
+                        f.SetValue(obj, value);
+                        Fill(value);
+                    }
+                }
+            }
+        }
 
         private sealed class FieldResolver : DefaultContractResolver
         {
