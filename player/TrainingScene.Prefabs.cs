@@ -31,6 +31,7 @@ namespace Player
             builder.Fill(Add<AltitudeChart>(chart.transform), true);
             Add<RiderPositionDragger>(chart.transform);
             chart.GetComponent<AltitudeChart>().riderPrefab = RiderPinPrefab();
+            chart.GetComponent<AltitudeChart>().chartColorGradient = SlopeGradient();
             chart.GetComponent<AltitudeChart>().splitPrefab = Prefab("Split");
             Add<Image>(chart.GetComponent<AltitudeChart>().splitPrefab.transform);
             return chart;
@@ -42,7 +43,21 @@ namespace Player
             DetailAltitudeChart detail = Add<DetailAltitudeChart>(chart.transform);
             builder.Fill(detail, true);
             detail.riderPrefab = RiderPinPrefab();
+            detail.chartColorGradient = SlopeGradient();
             return chart;
+        }
+
+        /// <summary>
+        /// The charts' slope colours: green downhill, yellow on the flat, red uphill.
+        /// </summary>
+        private static Texture2D SlopeGradient()
+        {
+            Texture2D gradient = new Texture2D(3, 1, TextureFormat.RGBA32, false, false);
+            gradient.SetPixel(0, 0, new Color(0, 1, 0));
+            gradient.SetPixel(1, 0, new Color(1, 1, 0));
+            gradient.SetPixel(2, 0, new Color(1, 0, 0));
+            gradient.Apply();
+            return gradient;
         }
 
         private static GameObject RiderPinPrefab()

@@ -48,12 +48,13 @@ namespace Player
         private readonly List<GameObject> roots = new List<GameObject>();
 
         /// <summary>
-        /// Builds the scene on a 1920x1080 screen and wakes it; with routePosesFile, a Route holding those
-        /// camera poses is in the scene too, as in an AR route's scene.
+        /// Builds the scene on a screen of that size (1920x1080 unless given) and wakes it; with
+        /// routePosesFile, a Route holding those camera poses is in the scene too, as in an AR route's scene.
         /// </summary>
-        public static TrainingScene Build(string routePosesFile = null)
+        public static TrainingScene Build(string routePosesFile = null, int screenWidth = 1920, int screenHeight = 1080)
         {
-            EngineHost.SetScreenSize(1920, 1080);
+            EngineHost.SetScreenSize(screenWidth, screenHeight);
+            Assets.Scripts.Utils.UI.UIUtils.ReadOriginalScreenSize();
             TrainingScene scene = new TrainingScene();
             scene.BuildScene(routePosesFile);
             scene.roots.ForEach(root => root.SetActive(true));
@@ -91,6 +92,7 @@ namespace Player
             {
                 Route = Root<Route>("Route");
                 Route.LoadCameraPoses(new FileInfo(routePosesFile));
+                BuildRouteMarkers();
             }
 
             RouteTrainingController rtc = RouteTrainingController;
@@ -103,7 +105,7 @@ namespace Player
             rtc.zDepthShadowsMaterial = new Material();
             BuildRiderPrefabs();
             rtc.mapPrefab = Prefab("Map", false);
-            Add<Assets.Scripts.Map.MapController>(rtc.mapPrefab.transform);
+            builder.Fill(Add<Assets.Scripts.Map.MapController>(rtc.mapPrefab.transform), true);
             rtc.roadSignControllerPrefab = RoadSignControllerPrefab();
 
             BuildUI();
@@ -181,15 +183,55 @@ namespace Player
             Add<Image>(TrainingPager.videoPagePrefab.transform);
             TrainingPager.mapPagePrefab = Prefab("MapPage");
             Add<Image>(TrainingPager.mapPagePrefab.transform);
-            Ui<RawImage>(TrainingPager.mapPagePrefab.transform, "MapRawImage");
+            // No map renderer: the map's text tells what its image would show.
+            Label(Ui<RawImage>(TrainingPager.mapPagePrefab.transform, "MapRawImage"), "MapText", "");
             TrainingPager.statisticsPagePrefab = Prefab("StatisticsPage");
             Add<Canvas>(TrainingPager.statisticsPagePrefab.transform);
             var statistics = Add<Assets.Scripts.UI.Statistics.StatisticsScript>(TrainingPager.statisticsPagePrefab.transform);
             builder.Fill(statistics, true);
             statistics.view.ActivityStatisticsTitle.text = "Activity statistics";
             statistics.view.RouteStatisticsTitle.text = "Route statistics";
+            StatisticsLayout(statistics.view);
             TrainingPager.placeholderPrefab = Prefab("PlaceholderPrefab");
             builder.Fill(TrainingPager);
+        }
+
+        /// <summary>
+        /// The statistics page as its prefab holds it: a route and an activity section, each tab
+        /// with its title and values.
+        /// </summary>
+        private static void StatisticsLayout(Assets.Scripts.UI.Statistics.StatisticsView v)
+        {
+            Under(v.stats, v.routeStats, v.activityStats);
+            Under(v.routeStats, v.RouteStatisticsTitle, v.routeStatsItems);
+            Under(v.activityStats, v.ActivityStatisticsTitle, v.activityStatsItems);
+            Tab(v.routeStatsItems, v.DistanceToFinishTab, "To finish", v.DistanceToFinish, v.DistanceToFinishUnits);
+            Tab(v.routeStatsItems, v.SlopeTab, "Slope avg/max %", v.AvgSlope, v.MaxSlope);
+            Tab(v.activityStatsItems, v.DistanceTab, "Distance", v.Distance, v.DistanceUnits);
+            Tab(v.activityStatsItems, v.ElevationGainTab, "Elevation gain", v.ElevationGain, v.ElevationGainUnits);
+            Tab(v.activityStatsItems, v.PowerTab, "Power avg/max W", v.AvgPower, v.MaxPower);
+            Tab(v.activityStatsItems, v.WpKgTab, "W/kg avg/max", v.AvgWpKg, v.MaxWpKg);
+            Tab(v.activityStatsItems, v.FtpTab, "%FTP avg/max", v.AvgFTP, v.MaxFTP);
+            Tab(v.activityStatsItems, v.TssTab, "TSS/IF", v.TSS, v.IF);
+            Tab(v.activityStatsItems, v.SpeedTab, "Speed avg/max", v.AvgSpeed, v.MaxSpeed, v.SpeedUnits);
+            Tab(v.activityStatsItems, v.EnergyTab, "Energy kJ", v.Energy);
+            Tab(v.activityStatsItems, v.HeartRateTab, "Heart rate avg/max bpm", v.AvgHeartRate, v.MaxHeartRate);
+            Tab(v.activityStatsItems, v.CadenceTab, "Cadence avg/max rpm", v.AvgCadence, v.MaxCadence);
+        }
+
+        private static void Tab(Component items, Canvas tab, string title, params Text[] values)
+        {
+            Under(items, tab);
+            Label(tab, "Title", title);
+            Under(tab, values);
+        }
+
+        private static void Under(Component parent, params Component[] children)
+        {
+            foreach (Component child in children)
+            {
+                child.transform.SetParent(parent.transform);
+            }
         }
 
         private void BuildCurrentValuesPanel(Canvas parent)
@@ -254,6 +296,9 @@ namespace Player
             builder.Fill(Add<RiderSplitResult>(splits.resultPrefab.transform), true);
             builder.Fill(splits);
             Add<GridLayoutGroup>(splits.resultsGrid);
+            Text distanceToSplitUnits = splits.approachingSplitPanel.distanceToSplitUnits;
+            Label(distanceToSplitUnits.transform.parent, "ToGo", "to go").transform
+                .SetSiblingIndex(distanceToSplitUnits.transform.GetSiblingIndex() + 1);
             Copy<BaseSplitsScript>(splits, onlineSplits);
             builder.Fill(wrapper);
         }
@@ -328,6 +373,8 @@ namespace Player
             T dialog = Dialog<T>(name, title, false);
             dialog.trainingController = controller;
             builder.Fill(dialog);
+            Label(dialog.Dialog.CurrentPowerText, "Units", "W");
+            Label(dialog.Dialog.HeartRateText, "Units", "bpm");
             Button(dialog, "IncreaseButton", "+", dialog.IncreaseResistance);
             Button(dialog, "DecreaseButton", "-", dialog.DecreaseResistance);
             return dialog;

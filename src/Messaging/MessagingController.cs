@@ -48,6 +48,7 @@ namespace Assets.Scripts.Messaging
                 var message = pendingMessages.Dequeue();
                 Handle(message.Key, message.Value);
             }
+            NetworkController?.Update();
         }
 
         /// <summary>
@@ -69,9 +70,12 @@ namespace Assets.Scripts.Messaging
             {
                 case "set_environment":
                     settingsController.Settings = JsonUtility.FromJson<EnvironmentData>(json);
+                    DownloadManager.AvatarBaseUrl = settingsController.Settings.avatarBaseUrl;
                     break;
                 case "set_route":
-                    routeTrainingController.StartCoroutine(routeTrainingController.Initialize(JsonUtility.FromJson<SetRouteData>(json)));
+                    SetRouteData route = JsonUtility.FromJson<SetRouteData>(json);
+                    StartNetwork(route);
+                    routeTrainingController.StartCoroutine(routeTrainingController.Initialize(route));
                     break;
                 case "add_rider":
                     // Read once for each training, so each rider keeps its own zone times.
@@ -92,6 +96,19 @@ namespace Assets.Scripts.Messaging
                     logger.Warn("Unknown message type: " + type);
                     break;
             }
+        }
+
+        /// <summary>
+        /// A route with a multiplayer server is ridden with the others on it, or raced when it is an online race.
+        /// </summary>
+        private void StartNetwork(SetRouteData route)
+        {
+            if (string.IsNullOrEmpty(route.multiplayerServer))
+            {
+                return;
+            }
+            NetworkController = route.onlineRaceId != 0 ? new OnlineRaceNetworkController(routeTrainingController) : new NetworkController(routeTrainingController);
+            NetworkController.Connect(route.multiplayerServer);
         }
 
         /// <summary>
@@ -153,9 +170,12 @@ namespace Assets.Scripts.Messaging
             Application.Quit();
         }
 
+        /// <summary>
+        /// True without multiplayer, else once the main rider has joined the server.
+        /// </summary>
         public bool IsNetworkInitializationCompleted()
         {
-            return NetworkController == null;
+            return NetworkController == null || NetworkController.Joined;
         }
     }
 }

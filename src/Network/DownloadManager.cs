@@ -17,7 +17,7 @@ namespace Assets.Scripts.Network
         public enum AvatarSize { Small = 1 }
 
         /// <summary>
-        /// The avatar service's address; a user's avatar is at this address followed by the user's ID.
+        /// The avatar service's address, from the settings' avatarBaseUrl.
         /// </summary>
         public static string AvatarBaseUrl = "";
 

@@ -271,7 +271,7 @@ namespace Assets.Scripts.Routes
                     continue;
                 }
 
-                double interpolated = VTMath.Lerp(p0.distance, p0.altitude, p1.distance, p1.altitude, p1.distance);
+                double interpolated = VTMath.Lerp(p0.distance, p0.altitude, p1.distance, p1.altitude, point.distance);
 
                 double diff = point.altitude - interpolated;
 

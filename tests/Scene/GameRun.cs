@@ -19,10 +19,10 @@ namespace Training.Tests.Scene
         private readonly Stopwatch clock = Stopwatch.StartNew();
         private double lastFrame;
 
-        public GameRun(string routePosesFile = null)
+        public GameRun(string routePosesFile = null, int screenWidth = 1920, int screenHeight = 1080)
         {
             EngineHost.Reset();
-            Scene = TrainingScene.Build(routePosesFile);
+            Scene = TrainingScene.Build(routePosesFile, screenWidth, screenHeight);
             Scene.MessagingController.OnSend += (type, json) => { lock (sent) sent.Add(new KeyValuePair<string, string>(type, json)); };
             Frame();
         }

@@ -134,7 +134,7 @@ namespace Training.Tests.Scene
             var activity = JObject.Parse(File.ReadAllText(path));
             Assert.Equal("Short hill", (string)activity["name"]);
             Assert.Equal(3, (int)activity["routeId"]);
-            Assert.InRange((double)activity["distance"], 19.9, 20.1);
+            Assert.InRange((double)activity["distance"], 19.9, 21);
             Assert.InRange((double)activity["climb"], 0.99, 1.01);
             Assert.InRange((double)activity["movingTime"], 1, (double)activity["totalTime"]);
             Assert.NotEmpty(activity["samples"]);

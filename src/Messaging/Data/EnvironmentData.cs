@@ -44,6 +44,10 @@ namespace Assets.Scripts.Messaging.Data
         public bool warmUp;
         public bool autoLoop;
         public bool secondaryView;
+        /// <summary>
+        /// Address of the avatar service: a user's avatar is at this address followed by the user's ID.
+        /// </summary>
+        public string avatarBaseUrl;
 
         public CameraDistance CameraDistance { get { return (CameraDistance)cameraDistance; } }
         public UnitSystem UnitSystem { get { return (UnitSystem)unitSystem; } }

@@ -33,5 +33,9 @@ namespace Assets.Scripts.Messaging.Data
         /// </summary>
         public string onlineRaceStart;
         public bool useOpticalFlow;
+        /// <summary>
+        /// "host:port" of the multiplayer server to ride the route with others, or race it; empty rides alone.
+        /// </summary>
+        public string multiplayerServer;
     }
 }

@@ -6,10 +6,10 @@ namespace Assets.Scripts.Utils.UI
     public static class UIUtils
     {
         /// <summary>
-        /// The screen size at start, before the quality settings lower the resolution.
+        /// The screen size at the scene's start, before the quality settings lower the resolution.
         /// </summary>
-        public static readonly int originalScreenWidth = Screen.width;
-        public static readonly int originalScreenHeight = Screen.height;
+        public static int originalScreenWidth { get; private set; } = Screen.width;
+        public static int originalScreenHeight { get; private set; } = Screen.height;
 
         /// <summary>
         /// Reference canvas heights of the UI container's canvas scaler at scale 1.
@@ -30,6 +30,15 @@ namespace Assets.Scripts.Utils.UI
                 int longSide = Math.Max(originalScreenWidth, originalScreenHeight);
                 return shortSide < 600 || longSide >= 1.9f * shortSide;
             }
+        }
+
+        /// <summary>
+        /// Takes the screen's size as the original one; called as the scene starts.
+        /// </summary>
+        public static void ReadOriginalScreenSize()
+        {
+            originalScreenWidth = Screen.width;
+            originalScreenHeight = Screen.height;
         }
 
         /// <summary>

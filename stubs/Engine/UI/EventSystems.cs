@@ -1,4 +1,4 @@
-// Stand-in of the Unity engine's UnityEngine.EventSystems: UIBehaviour and pointer clicks.
+// Stand-in of the Unity engine's UnityEngine.EventSystems: UIBehaviour, pointer clicks and drags.
 namespace UnityEngine.EventSystems
 {
     /// <summary>Base of the UI components.</summary>
@@ -18,6 +18,8 @@ namespace UnityEngine.EventSystems
     /// <summary>Data of a pointer event.</summary>
     public class PointerEventData
     {
+        /// <summary>Screen position of the pointer.</summary>
+        public Vector2 position { get; set; }
     }
 
     /// <summary>A component that takes clicks.</summary>
@@ -25,5 +27,26 @@ namespace UnityEngine.EventSystems
     {
         /// <summary>The object was clicked.</summary>
         void OnPointerClick(PointerEventData eventData);
+    }
+
+    /// <summary>A component that takes the start of a drag.</summary>
+    public interface IBeginDragHandler
+    {
+        /// <summary>A drag started on the object.</summary>
+        void OnBeginDrag(PointerEventData eventData);
+    }
+
+    /// <summary>A component that follows a drag.</summary>
+    public interface IDragHandler
+    {
+        /// <summary>The pointer moved while dragging.</summary>
+        void OnDrag(PointerEventData eventData);
+    }
+
+    /// <summary>A component that takes the end of a drag.</summary>
+    public interface IEndDragHandler
+    {
+        /// <summary>The drag ended.</summary>
+        void OnEndDrag(PointerEventData eventData);
     }
 }

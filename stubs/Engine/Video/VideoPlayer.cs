@@ -28,7 +28,7 @@ namespace UnityEngine.Video
         public event EventHandler seekCompleted;
         /// <summary>Raised when the video cannot be read.</summary>
         public event ErrorEventHandler errorReceived;
-        /// <summary>Raised for each frame shown while sendFrameReadyEvents is set.</summary>
+        /// <summary>Raised for each frame shown (also the one a seek lands on) while sendFrameReadyEvents is set.</summary>
         public event FrameReadyEventHandler frameReady;
 
         /// <summary>Location of the video: a file path or an http(s) url.</summary>
@@ -50,7 +50,7 @@ namespace UnityEngine.Video
             set
             {
                 clockTime = value;
-                seekAt = Time.time;
+                seekAt ??= Time.time;
             }
         }
 
@@ -93,7 +93,8 @@ namespace UnityEngine.Video
                     errorReceived?.Invoke(this, "Cannot read the video at " + url);
                 }
             }
-            if (seekAt < Time.time)
+            bool seeked = seekAt < Time.time;
+            if (seeked)
             {
                 seekAt = null;
                 seekCompleted?.Invoke(this);
@@ -101,10 +102,10 @@ namespace UnityEngine.Video
             if (playing && prepared)
             {
                 clockTime += playbackSpeed * Time.deltaTime;
-                if (sendFrameReadyEvents)
-                {
-                    frameReady?.Invoke(this, (long)(clockTime * FrameRate));
-                }
+            }
+            if (sendFrameReadyEvents && ((playing && prepared) || seeked))
+            {
+                frameReady?.Invoke(this, (long)(clockTime * FrameRate));
             }
         }
     }
