@@ -59,7 +59,7 @@ namespace Training.Tests.Scene
             return game;
         }
 
-        public static void Power(GameRun game, double power)
+        internal static void Power(GameRun game, double power)
         {
             game.Send("add_sample", new AddSampleData { ID = UserID, type = 0, value = power });
         }

@@ -41,9 +41,6 @@ namespace UnityEngine
             this[row, 3] = v.w;
         }
 
-        /// <summary>A column.</summary>
-        public Vector4 GetColumn(int column) => new Vector4(this[0, column], this[1, column], this[2, column], this[3, column]);
-
         /// <summary>Matrix times the column vector v.</summary>
         public static Vector4 operator *(Matrix4x4 m, Vector4 v)
         {
