@@ -1,5 +1,4 @@
-// The start: does the engine's part (builds the training scene, runs frames) and the companion app's part
-// (messages on stdin/stdout).
+// The start's scene builder: objects with their components and inspector fields, as a scene file holds them.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -156,9 +155,9 @@ namespace Player
             {
                 object value = field.GetValue(holder);
                 Type type = field.FieldType;
-                bool isView = type.IsDefined(typeof(SerializableAttribute)) && (type.Namespace ?? "").StartsWith("Assets.Scripts")
+                bool isHolder = type.IsDefined(typeof(SerializableAttribute)) && (type.Namespace ?? "").StartsWith("Assets.Scripts")
                     && !type.IsEnum && !typeof(UnityEventBase).IsAssignableFrom(type);
-                if (!isView && (value is UnityEngine.Object obj ? obj != null : value != null && !type.IsValueType))
+                if (!isHolder && (value is UnityEngine.Object obj ? obj != null : value != null && !type.IsValueType))
                 {
                     continue;
                 }
@@ -195,7 +194,7 @@ namespace Player
                 {
                     field.SetValue(holder, new Material());
                 }
-                else if (isView)
+                else if (isHolder)
                 {
                     object view = value ?? Activator.CreateInstance(type);
                     FieldInfo panel = type.GetField("panel");

@@ -1,5 +1,4 @@
-// The start: does the engine's part (builds the training scene, runs frames) and the companion app's part
-// (messages on stdin/stdout).
+// The start's training scene: its prefabs.
 using Assets.Scripts.Riders;
 using Assets.Scripts.Routes;
 using Assets.Scripts.UI.AltitudeCharts;
@@ -28,12 +27,13 @@ namespace Player
         private GameObject AltitudeChartPrefab()
         {
             GameObject chart = Prefab("AltitudeChart");
-            builder.Fill(Add<AltitudeChart>(chart.transform), true);
+            AltitudeChart altitude = Add<AltitudeChart>(chart.transform);
+            builder.Fill(altitude, true);
             Add<RiderPositionDragger>(chart.transform);
-            chart.GetComponent<AltitudeChart>().riderPrefab = RiderPinPrefab();
-            chart.GetComponent<AltitudeChart>().chartColorGradient = SlopeGradient();
-            chart.GetComponent<AltitudeChart>().splitPrefab = Prefab("Split");
-            Add<Image>(chart.GetComponent<AltitudeChart>().splitPrefab.transform);
+            altitude.riderPrefab = RiderPinPrefab();
+            altitude.chartColorGradient = SlopeGradient();
+            altitude.splitPrefab = Prefab("Split");
+            Add<Image>(altitude.splitPrefab.transform);
             return chart;
         }
 
@@ -50,14 +50,20 @@ namespace Player
         /// <summary>
         /// The charts' slope colours: green downhill, yellow on the flat, red uphill.
         /// </summary>
-        private static Texture2D SlopeGradient()
+        private static Texture2D SlopeGradient() => Strip(new Color(0, 1, 0), new Color(1, 1, 0), new Color(1, 0, 0));
+
+        /// <summary>
+        /// A texture one pixel high with these colours from left to right.
+        /// </summary>
+        private static Texture2D Strip(params Color[] colors)
         {
-            Texture2D gradient = new Texture2D(3, 1, TextureFormat.RGBA32, false, false);
-            gradient.SetPixel(0, 0, new Color(0, 1, 0));
-            gradient.SetPixel(1, 0, new Color(1, 1, 0));
-            gradient.SetPixel(2, 0, new Color(1, 0, 0));
-            gradient.Apply();
-            return gradient;
+            Texture2D strip = new Texture2D(colors.Length, 1, TextureFormat.RGBA32, false, false);
+            for (int i = 0; i < colors.Length; i++)
+            {
+                strip.SetPixel(i, 0, colors[i]);
+            }
+            strip.Apply();
+            return strip;
         }
 
         private static GameObject RiderPinPrefab()
@@ -96,11 +102,7 @@ namespace Player
             Add<Outline>(Label(ftp.transform, "FtpLabel", "FTP"));
             Add<Outline>(Label(ftp.transform, "FtpValue", ""));
             Image progress = Ui<Image>(Ui<Image>(ftp.transform, "FtpProgressBackground"), "FtpProgress");
-            Texture2D colors = new Texture2D(2, 1, TextureFormat.RGBA32, false, false);
-            colors.SetPixel(0, 0, Color.white);
-            colors.SetPixel(1, 0, new Color(1, 0, 0));
-            colors.Apply();
-            progress.sprite = Sprite.Create(colors, new Rect(0, 0, 2, 1), Vector2.zero);
+            progress.sprite = Sprite.Create(Strip(Color.white, new Color(1, 0, 0)), new Rect(0, 0, 2, 1), Vector2.zero);
 
             RouteTrainingController.malePrefab = RiderModel("MaleRider", Sex.Male, false, nameTag, ftp);
             RouteTrainingController.femalePrefab = RiderModel("FemaleRider", Sex.Female, false, nameTag, ftp);

@@ -1,5 +1,4 @@
-// The start: does the engine's part (builds the training scene, runs frames) and the companion app's part
-// (messages on stdin/stdout).
+// The start's training scene: the route markers of an AR route.
 using UnityEngine;
 using static Player.SceneBuilder;
 

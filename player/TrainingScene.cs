@@ -1,5 +1,4 @@
-// The start: does the engine's part (builds the training scene, runs frames) and the companion app's part
-// (messages on stdin/stdout).
+// The start's training scene, built in code as the scene file holds it.
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -33,7 +32,6 @@ namespace Player
     /// </summary>
     public partial class TrainingScene
     {
-        public Camera Camera;
         public RouteTrainingController RouteTrainingController;
         public FreeRideTrainingController WarmupController;
         public FreeRideTrainingController CooldownController;
@@ -53,7 +51,7 @@ namespace Player
         /// </summary>
         public static TrainingScene Build(string routePosesFile = null, int screenWidth = 1920, int screenHeight = 1080)
         {
-            EngineHost.SetScreenSize(screenWidth, screenHeight);
+            Screen.SetResolution(screenWidth, screenHeight, true);
             Assets.Scripts.Utils.UI.UIUtils.ReadOriginalScreenSize();
             TrainingScene scene = new TrainingScene();
             scene.BuildScene(routePosesFile);
@@ -75,9 +73,9 @@ namespace Player
 
         private void BuildScene(string routePosesFile)
         {
-            Camera = Root<Camera>("Main Camera");
-            Camera.gameObject.tag = "MainCamera";
-            VideoInterpolator interpolator = Add<VideoInterpolator>(Node(Camera, "VideoDisplay", false).transform);
+            Camera camera = Root<Camera>("Main Camera");
+            camera.gameObject.tag = "MainCamera";
+            VideoInterpolator interpolator = Add<VideoInterpolator>(Node(camera, "VideoDisplay", false).transform);
             interpolator.enabled = false;
 
             RouteTrainingController = Root<RouteTrainingController>("RouteTrainingController");

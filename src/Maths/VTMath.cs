@@ -2,6 +2,9 @@ using System;
 
 namespace Assets.Scripts.Maths
 {
+    /// <summary>
+    /// Interpolation and rounding.
+    /// </summary>
     public static class VTMath
     {
         /// <summary>

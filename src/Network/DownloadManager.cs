@@ -37,8 +37,8 @@ namespace Assets.Scripts.Network
         }
 
         /// <summary>
-        /// Downloads the avatar in the background and calls back with a texture, or with null and the error.
-        /// No image decoder is at hand: a downloaded avatar gives a blank AvatarPixels-square texture.
+        /// Downloads the avatar in the background and calls back with a blank AvatarPixels-square
+        /// texture, or with null and the error.
         /// </summary>
         /// <param name="size">The AvatarSize wanted.</param>
         public static IEnumerator LoadAvatarCoroutine(string url, Action<Texture2D, string> callback, int size)

@@ -47,7 +47,7 @@ namespace Assets.Scripts.Trainings
         /// </summary>
         public void Start()
         {
-            if (State == TrainingState.NeverStarted || State == TrainingState.Prepared)
+            if (IsPrepared)
             {
                 Timer.Start();
                 SetState(TrainingState.Running);

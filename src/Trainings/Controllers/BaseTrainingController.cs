@@ -43,7 +43,7 @@ namespace Assets.Scripts.Trainings.Controllers
 
         private volatile bool applicationPaused;
 
-        public Training Training { get; private set; } = new Training();
+        public Training Training { get; } = new Training();
         public T MainRider { get; private set; }
         public Dictionary<int, T> RealRiders { get { return realRiders; } }
 
@@ -169,9 +169,7 @@ namespace Assets.Scripts.Trainings.Controllers
 
         public T GetRealRider(int ID)
         {
-            T result;
-            realRiders.TryGetValue(ID, out result);
-            return result;
+            return realRiders.GetValueOrDefault(ID);
         }
 
         /// <summary>

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Assets.Scripts.Maths;
 
 namespace Assets.Scripts.Trainings.Samples
 {
@@ -37,7 +38,7 @@ namespace Assets.Scripts.Trainings.Samples
             }
             if (i + 1 < values.Count && !double.IsNaN(values[i + 1]))
             {
-                return values[i] + (values[i + 1] - values[i]) * (time - i);
+                return VTMath.Lerp(i, values[i], i + 1, values[i + 1], time);
             }
             return values[i];
         }

@@ -1,5 +1,8 @@
 namespace UnityEngine.RectTransformExtension
 {
+    /// <summary>
+    /// Sizes and layout of UI elements; width and height are those of the element's rect.
+    /// </summary>
     public static class RectTransformExtension
     {
         public static float GetWidth(this RectTransform rectTransform)

@@ -22,6 +22,9 @@ namespace Assets.Scripts.Utils.Formatters
         SignedHmsMs
     }
 
+    /// <summary>
+    /// Formats times in seconds as text.
+    /// </summary>
     public static class TimeFormatter
     {
         /// <summary>

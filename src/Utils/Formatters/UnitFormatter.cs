@@ -8,6 +8,9 @@ namespace Assets.Scripts.Utils.Formatters
         Fixed
     }
 
+    /// <summary>
+    /// Formats numbers for display.
+    /// </summary>
     public static class UnitFormatter
     {
         /// <summary>

@@ -2,6 +2,9 @@ using System;
 
 namespace Assets.Scripts.Utils.Timestamp
 {
+    /// <summary>
+    /// The Unix clock, as activities record their start.
+    /// </summary>
     public static class UnixTimestamp
     {
         /// <summary>

@@ -3,6 +3,9 @@ using UnityEngine;
 
 namespace Assets.Scripts.Utils.UI
 {
+    /// <summary>
+    /// Screen size and UI scale.
+    /// </summary>
     public static class UIUtils
     {
         /// <summary>
@@ -18,9 +21,9 @@ namespace Assets.Scripts.Utils.UI
         private const float ReferenceHeight = 768;
 
         /// <summary>
-        /// Screen has no physical size here, so a phone is told by the shape of the original screen:
-        /// a short side below 600 pixels, or a long side at least 1.9 times the short one (phones
-        /// are about 2:1 and wider, tablets and monitors 4:3 to 16:9).
+        /// A phone is told by the shape of the original screen: a short side below 600 pixels, or a
+        /// long side at least 1.9 times the short one (phones are about 2:1 and wider, tablets and
+        /// monitors 4:3 to 16:9).
         /// </summary>
         public static bool IsPhone
         {

@@ -9,6 +9,9 @@ namespace Assets.Scripts.Utils.Units
         Kilojoule
     }
 
+    /// <summary>
+    /// Conversions between the units of Unit.
+    /// </summary>
     public static class UnitConversions
     {
         /// <summary>

@@ -3,9 +3,8 @@ using UnityEngine;
 namespace Assets.Scripts.Utils.VideoInterpolation
 {
     /// <summary>
-    /// Shows the route video, and while Interpolate is set blends frames for smooth slow playback.
-    /// Enabling it allocates its frame textures: at the video resolution when known, else at the
-    /// screen's; disabling it releases them.
+    /// Shows the route video; Interpolate asks for blended frames for smooth slow playback.
+    /// Enabling it sets its texture to the video resolution when known, else to the screen's.
     /// </summary>
     public class VideoInterpolator : MonoBehaviour
     {
@@ -18,11 +17,6 @@ namespace Assets.Scripts.Utils.VideoInterpolation
         /// Displacement value from the video's metadata.
         /// </summary>
         public int displacement;
-
-        /// <summary>
-        /// The previous and the next video frame, blended while Interpolate is set.
-        /// </summary>
-        private Texture2D[] frames;
 
         /// <summary>
         /// True while enabled and set up.
@@ -42,18 +36,12 @@ namespace Assets.Scripts.Utils.VideoInterpolation
         private void OnEnable()
         {
             TextureResolution = videoResolution != Vector2Int.zero ? videoResolution : new Vector2Int(Screen.width, Screen.height);
-            frames = new Texture2D[2];
-            for (int i = 0; i < frames.Length; i++)
-            {
-                frames[i] = new Texture2D(TextureResolution.x, TextureResolution.y, TextureFormat.RGBA32, false, false);
-            }
             Initialized = true;
         }
 
         private void OnDisable()
         {
             Initialized = false;
-            frames = null;
         }
     }
 }

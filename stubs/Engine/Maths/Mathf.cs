@@ -20,8 +20,6 @@ namespace UnityEngine
         public static int Abs(int i) => Math.Abs(i);
         /// <summary>value limited to [min, max].</summary>
         public static float Clamp(float value, float min, float max) => value < min ? min : value > max ? max : value;
-        /// <summary>value limited to [min, max].</summary>
-        public static int Clamp(int value, int min, int max) => value < min ? min : value > max ? max : value;
         /// <summary>value limited to [0, 1].</summary>
         public static float Clamp01(float value) => Clamp(value, 0, 1);
         /// <summary>a + (b - a) * t, t clamped to [0, 1].</summary>

@@ -25,19 +25,13 @@ namespace UnityEngine
         public static Vector2 operator +(Vector2 a, Vector2 b) => new Vector2(a.x + b.x, a.y + b.y);
         /// <summary>Difference.</summary>
         public static Vector2 operator -(Vector2 a, Vector2 b) => new Vector2(a.x - b.x, a.y - b.y);
-        /// <summary>Scaled vector.</summary>
-        public static Vector2 operator *(Vector2 a, float d) => new Vector2(a.x * d, a.y * d);
-        /// <summary>Drops z.</summary>
-        public static implicit operator Vector2(Vector3 v) => new Vector2(v.x, v.y);
-        /// <summary>Adds z = 0.</summary>
-        public static implicit operator Vector3(Vector2 v) => new Vector3(v.x, v.y, 0);
 
         /// <inheritdoc/>
         public override string ToString() => $"({x:F1}, {y:F1})";
     }
 
     /// <summary>A 2D vector of ints.</summary>
-    public struct Vector2Int : IEquatable<Vector2Int>
+    public struct Vector2Int
     {
         /// <summary>X component.</summary>
         public int x;
@@ -65,8 +59,6 @@ namespace UnityEngine
         public static bool operator ==(Vector2Int a, Vector2Int b) => a.x == b.x && a.y == b.y;
         /// <summary>Some component differs.</summary>
         public static bool operator !=(Vector2Int a, Vector2Int b) => !(a == b);
-        /// <inheritdoc/>
-        public bool Equals(Vector2Int other) => this == other;
         /// <inheritdoc/>
         public override bool Equals(object obj) => obj is Vector2Int v && this == v;
         /// <inheritdoc/>

@@ -17,6 +17,16 @@ namespace UnityEngine.UI
         public void Select()
         {
         }
+
+        /// <summary>Sets field to value and raises changed when the value differs.</summary>
+        private protected static void Change<T>(ref T field, T value, UnityEvent<T> changed)
+        {
+            if (!EqualityComparer<T>.Default.Equals(field, value))
+            {
+                field = value;
+                changed.Invoke(value);
+            }
+        }
     }
 
     /// <summary>A push button.</summary>
@@ -50,14 +60,7 @@ namespace UnityEngine.UI
         public float value
         {
             get { return current; }
-            set
-            {
-                if (current != value)
-                {
-                    current = value;
-                    onValueChanged.Invoke(value);
-                }
-            }
+            set { Change(ref current, value, onValueChanged); }
         }
     }
 
@@ -90,14 +93,7 @@ namespace UnityEngine.UI
         public int value
         {
             get { return current; }
-            set
-            {
-                if (current != value)
-                {
-                    current = value;
-                    onValueChanged.Invoke(value);
-                }
-            }
+            set { Change(ref current, value, onValueChanged); }
         }
 
         /// <summary>Adds an option for each text.</summary>
@@ -127,14 +123,7 @@ namespace UnityEngine.UI
         public string text
         {
             get { return current; }
-            set
-            {
-                if (current != value)
-                {
-                    current = value;
-                    onValueChanged.Invoke(value);
-                }
-            }
+            set { Change(ref current, value, onValueChanged); }
         }
 
         /// <summary>Starts editing (the stand-in has no keyboard).</summary>

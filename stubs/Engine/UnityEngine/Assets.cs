@@ -38,12 +38,6 @@ namespace UnityEngine
     /// <summary>A text file asset.</summary>
     public class TextAsset : Object
     {
-        /// <summary>An asset holding text.</summary>
-        public TextAsset(string text)
-        {
-            this.text = text;
-        }
-
         /// <summary>The file's text.</summary>
         public string text { get; }
     }

@@ -10,7 +10,9 @@ namespace UnityEngine
     {
         internal static readonly List<Camera> all = new List<Camera>();
 
-        private float fieldOfView = 60;
+        /// <summary>Vertical field of view in degrees.</summary>
+        private const float FieldOfView = 60;
+
         private bool customProjection;
         private Matrix4x4 projection;
 
@@ -52,7 +54,7 @@ namespace UnityEngine
             }
             else
             {
-                float f = 1 / (float)Math.Tan(fieldOfView * Math.PI / 360);
+                float f = 1 / (float)Math.Tan(FieldOfView * Math.PI / 360);
                 x = p.x * f * Screen.height / Screen.width / p.z;
                 y = p.y * f / p.z;
             }

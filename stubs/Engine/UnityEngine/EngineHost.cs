@@ -69,9 +69,6 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Sets Screen.width and Screen.height.</summary>
-        public static void SetScreenSize(int width, int height) => Screen.SetResolution(width, height, true);
-
         /// <summary>Text of every active, enabled, non-empty Text under enabled Canvases, in hierarchy order.</summary>
         public static List<string> ScreenTexts()
         {

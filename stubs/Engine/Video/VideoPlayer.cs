@@ -43,10 +43,9 @@ namespace UnityEngine.Video
         /// <summary>Playback position in seconds.</summary>
         public double clockTime { get; private set; }
 
-        /// <summary>Playback position in seconds; setting it seeks.</summary>
+        /// <summary>Sets the playback position in seconds: a seek.</summary>
         public double time
         {
-            get { return clockTime; }
             set
             {
                 clockTime = value;
