@@ -92,6 +92,15 @@ namespace Assets.Scripts.Messaging
                 case "add_sample":
                     AddSample(JsonUtility.FromJson<AddSampleData>(json));
                     break;
+                case "unload_route":
+                    // The riders of the warm-up and cool-down go too, so that a new route can take them again.
+                    routeTrainingController.StartCoroutine(routeTrainingController.Destroy());
+                    warmupController.Reset();
+                    cooldownController.Reset();
+                    break;
+                case "delete_activities":
+                    routeTrainingController.DeleteActivities();
+                    break;
                 default:
                     logger.Warn("Unknown message type: " + type);
                     break;

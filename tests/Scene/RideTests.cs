@@ -141,8 +141,37 @@ namespace Training.Tests.Scene
             // Cool-down is off, so the end quits.
             Assert.Single(game.Sent("quit"));
 
-            controller.DeleteActivities();
+            game.Input("delete_activities {}");
             Assert.False(File.Exists(path));
+        }
+
+        [Fact]
+        public void UnloadedRouteIsFollowedByAnotherRouteWithTheSameRider()
+        {
+            var game = Ready(HillRoute());
+            var controller = game.Scene.RouteTrainingController;
+            game.Input("click UIContainer/startTrainingDialog/StartButton");
+            Assert.True(Ride(game, 400, () => controller.MainRider.IsAtFinish));
+
+            // A route without an AR scene or bundle is torn down within the message.
+            game.Input("unload_route {}");
+            Assert.False(controller.Initialized);
+            Assert.Empty(controller.RealRiders);
+            Assert.Empty(game.Scene.WarmupController.RealRiders);
+
+            string path = ActivityPath("second");
+            var route = HillRoute();
+            route.routeName = "Second hill";
+            game.Send("set_route", route);
+            game.Send("add_rider", new AddRiderData { ID = UserID, name = "Anna", weight = 70, bikeWeight = 9, ftp = 250, mainTrainingFilePath = path });
+            Assert.True(game.RunUntil(() => game.Screen().Contains("Start Training")));
+            Assert.Contains("Second hill", game.Screen());
+            game.Input("click UIContainer/startTrainingDialog/StartButton");
+            Assert.True(Ride(game, 400, () => controller.MainRider.IsAtFinish));
+            Assert.True(game.RunUntil(() => game.Screen().Contains("Start again")));
+            game.Input("click UIContainer/trainingFinishedDialog/panel/buttonGroup/EndButton");
+            Assert.Equal("Second hill", (string)JObject.Parse(File.ReadAllText(path))["name"]);
+            File.Delete(path);
         }
 
         [Fact]
