@@ -21,11 +21,6 @@ namespace Assets.Scripts.Network
         /// </summary>
         public static string AvatarBaseUrl = "";
 
-        /// <summary>
-        /// Side in pixels of the texture given for a downloaded avatar.
-        /// </summary>
-        private const int AvatarPixels = 64;
-
         private static readonly HttpClient client = new HttpClient();
 
         /// <summary>
@@ -37,8 +32,8 @@ namespace Assets.Scripts.Network
         }
 
         /// <summary>
-        /// Downloads the avatar in the background and calls back with a blank AvatarPixels-square
-        /// texture, or with null and the error.
+        /// Downloads the avatar in the background and calls back with its texture, or with null and
+        /// the error when the download fails or gives no image.
         /// </summary>
         /// <param name="size">The AvatarSize wanted.</param>
         public static IEnumerator LoadAvatarCoroutine(string url, Action<Texture2D, string> callback, int size)
@@ -55,7 +50,13 @@ namespace Assets.Scripts.Network
                 yield break;
             }
 
-            callback(new Texture2D(AvatarPixels, AvatarPixels, TextureFormat.RGBA32, false, false), null);
+            Texture2D texture = new Texture2D(2, 2, TextureFormat.RGBA32, false, false);
+            if (!texture.LoadImage(download.Result))
+            {
+                callback(null, "not an image: " + url);
+                yield break;
+            }
+            callback(texture, null);
         }
     }
 }

@@ -172,13 +172,17 @@ namespace Training.Tests.Scene
             game.Run(0.6);
             Assert.False(nearby.gameObject.activeSelf);
 
-            Rider(game, 7, "Ghost", 300, server.Url + "avatars/7", 150);
+            Rider(game, 7, "Ghost", 300, server.Url + "avatars/32", 150);
             Rider(game, 8, "Bob", 100, server.Url + "missing/8");
+            Rider(game, 9, "Cleo", 310, server.Url + "avatars/48", 150);
+            Rider(game, 10, "Dora", 320, server.Url + "text/10", 150);
             game.Input("click UIContainer/startTrainingDialog/StartButton");
             NearbyRiderDetailItem Item(string name) =>
                 nearby.GetComponentsInChildren<NearbyRiderDetailItem>().FirstOrDefault(i => i.RiderName.text == name);
             Assert.True(RideTests.Ride(game, 300, () => nearby.gameObject.activeSelf && Item("Anna")?.RiderFTP.text == "120"
                 && Item("Ghost").AvatarState == NearbyRiderDetailItem.AvatarDownloadState.Succeed
+                && Item("Cleo").AvatarState == NearbyRiderDetailItem.AvatarDownloadState.Succeed
+                && Item("Dora").AvatarState == NearbyRiderDetailItem.AvatarDownloadState.Failed
                 && Item("Bob").AvatarState == NearbyRiderDetailItem.AvatarDownloadState.Failed, 5));
 
             // Rows are ordered by distance, each other rider with the gap to the main rider.
@@ -189,7 +193,9 @@ namespace Training.Tests.Scene
             Assert.Equal("m", Item("Ghost").Units.text);
             Assert.False(Item("Anna").RiderDistanceDifference.gameObject.activeSelf);
             Assert.True(Item("Ghost").Avatar.gameObject.activeSelf);
-            Assert.Equal(64, Item("Ghost").Avatar.sprite.texture.width);
+            Assert.Equal(32, Item("Ghost").Avatar.sprite.texture.width);
+            Assert.Equal(48, Item("Cleo").Avatar.sprite.texture.height);
+            Assert.False(Item("Dora").Avatar.gameObject.activeSelf);
             Assert.False(Item("Bob").Avatar.gameObject.activeSelf);
         }
 
@@ -355,7 +361,8 @@ namespace Training.Tests.Scene
         }
 
         /// <summary>
-        /// Serves a small avatar at any path but those under /missing/, which are not found.
+        /// Serves at a path ending in n a PNG avatar n pixels square, under /text/ a text, and under
+        /// /missing/ nothing.
         /// </summary>
         private sealed class AvatarServer : IDisposable
         {
@@ -390,7 +397,9 @@ namespace Training.Tests.Scene
                     string path = context.Request.Url.AbsolutePath;
                     lock (Paths) Paths.Add(path);
                     context.Response.StatusCode = path.StartsWith("/missing/") ? 404 : 200;
-                    context.Response.OutputStream.Write(new byte[] { 0x89, 0x50, 0x4E, 0x47 });
+                    byte side = byte.Parse(path.Substring(path.LastIndexOf('/') + 1));
+                    context.Response.OutputStream.Write(path.StartsWith("/text/") ? System.Text.Encoding.ASCII.GetBytes("not an image")
+                        : new byte[] { 0x89, 0x50, 0x4E, 0x47, 13, 10, 26, 10, 0, 0, 0, 13, 0x49, 0x48, 0x44, 0x52, 0, 0, 0, side, 0, 0, 0, side, 8, 6, 0, 0, 0 });
                     context.Response.Close();
                 }
             }

@@ -1,5 +1,5 @@
-// Stand-in of the Unity engine's Texture, Texture2D, TextureFormat, TextureWrapMode and Sprite:
-// a Texture2D keeps its pixels.
+// Stand-in of the Unity engine's Texture, Texture2D, TextureFormat, TextureWrapMode, Sprite and
+// ImageConversion: a Texture2D keeps its pixels; with no renderer, a loaded image gives its size, not its pixels.
 namespace UnityEngine
 {
     /// <summary>Pixel format.</summary>
@@ -56,6 +56,14 @@ namespace UnityEngine
             return bottom * (1 - fy) + top * fy;
         }
 
+        /// <summary>Makes the texture width x height pixels, all clear.</summary>
+        internal void SetSize(int width, int height)
+        {
+            this.width = width;
+            this.height = height;
+            pixels = new Color[width * height];
+        }
+
         /// <summary>Uploads the pixels set (nothing to do here).</summary>
         public void Apply()
         {
@@ -70,5 +78,55 @@ namespace UnityEngine
 
         /// <summary>A sprite of texture.</summary>
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite { texture = texture };
+    }
+
+    /// <summary>Loads image files into textures.</summary>
+    public static class ImageConversion
+    {
+        /// <summary>
+        /// Sizes the texture as the PNG (IHDR) or JPEG (SOF marker) image in data; no pixels are
+        /// decoded. False for data that is neither.
+        /// </summary>
+        public static bool LoadImage(this Texture2D tex, byte[] data)
+        {
+            int width = 0, height = 0;
+            if (data.Length >= 24 && data[0] == 0x89 && data[1] == 'P' && data[2] == 'N' && data[3] == 'G'
+                && data[12] == 'I' && data[13] == 'H' && data[14] == 'D' && data[15] == 'R')
+            {
+                width = BigEndian(data, 16, 4);
+                height = BigEndian(data, 20, 4);
+            }
+            else if (data.Length >= 4 && data[0] == 0xFF && data[1] == 0xD8)
+            {
+                // Markers FF xx, each but SOI followed by its 2-byte length; SOF0-SOF15 but DHT, JPG
+                // and DAC hold the height and width after the precision byte.
+                for (int i = 2; i + 8 < data.Length && data[i] == 0xFF; i += 2 + BigEndian(data, i + 2, 2))
+                {
+                    int marker = data[i + 1];
+                    if (marker >= 0xC0 && marker <= 0xCF && marker != 0xC4 && marker != 0xC8 && marker != 0xCC)
+                    {
+                        height = BigEndian(data, i + 5, 2);
+                        width = BigEndian(data, i + 7, 2);
+                        break;
+                    }
+                }
+            }
+            if (width <= 0 || height <= 0)
+            {
+                return false;
+            }
+            tex.SetSize(width, height);
+            return true;
+        }
+
+        private static int BigEndian(byte[] data, int offset, int count)
+        {
+            int value = 0;
+            for (int i = 0; i < count; i++)
+            {
+                value = (value << 8) | data[offset + i];
+            }
+            return value;
+        }
     }
 }
