@@ -41,20 +41,21 @@ namespace Assets.Scripts.Network
         public bool Joined { get; private set; }
 
         /// <summary>
-        /// Connects to the server at "host:port" on a background thread, which then reads its lines.
+        /// Connects to the server at "host:port" on a background thread, which then reads its lines; a
+        /// value that is no "host:port" fails as a server that cannot be reached.
         /// </summary>
         public void Connect(string server)
         {
-            int colon = server.LastIndexOf(':');
-            string host = server.Substring(0, colon);
-            int port = int.Parse(server.Substring(colon + 1));
-            new Thread(() => Read(host, port)) { IsBackground = true }.Start();
+            new Thread(() => Read(server)) { IsBackground = true }.Start();
         }
 
-        private void Read(string host, int port)
+        private void Read(string server)
         {
             try
             {
+                int colon = server.LastIndexOf(':');
+                string host = server.Substring(0, colon);
+                int port = int.Parse(server.Substring(colon + 1));
                 TcpClient client = new TcpClient();
                 client.Connect(host, port);
                 writer = new StreamWriter(client.GetStream()) { AutoFlush = true };
@@ -68,7 +69,7 @@ namespace Assets.Scripts.Network
             }
             catch (Exception ex)
             {
-                logger.Warn($"Multiplayer connection to {host}:{port}: {ex.Message}");
+                logger.Warn($"Multiplayer connection to {server}: {ex.Message}");
             }
             connected = false;
             closed = true;

@@ -18,7 +18,7 @@ namespace MultiplayerServer
     public class Server
     {
         /// <summary>
-        /// Milliseconds between the relays of every rider's last runtime data.
+        /// Milliseconds between the relays of every rider's last runtime data outside a race.
         /// </summary>
         private const int RelayInterval = 1000;
 
@@ -123,6 +123,10 @@ namespace MultiplayerServer
                         client.Data = message.RuntimeData;
                         client.DataTime = message.RuntimeData.Time;
                         client.DataReceived = DateTime.UtcNow;
+                        if (client.Join != null && client.Join.RaceId != 0)
+                        {
+                            RelayData(client);
+                        }
                         break;
                     case MessageType.Split:
                         var key = (client.Join.RaceId, message.Split.SplitIndex);
@@ -144,24 +148,26 @@ namespace MultiplayerServer
         }
 
         /// <summary>
-        /// Sends each rider's last runtime data to the others of its session; outside a race its Time
-        /// is the age of the data in ms.
+        /// Sends each rider's last runtime data outside a race to the others of its session, with its
+        /// Time the age of the data in ms. A racer's data is relayed once, as it comes, with its race time.
         /// </summary>
         private void Relay()
         {
             lock (clients)
             {
-                foreach (Client client in clients.Where(c => c.Join != null && c.Data != null))
+                foreach (Client client in clients.Where(c => c.Join != null && c.Data != null && c.Join.RaceId == 0))
                 {
-                    if (client.Join.RaceId == 0)
-                    {
-                        client.Data.Time = client.DataTime + (int)DateTime.UtcNow.Subtract(client.DataReceived).TotalMilliseconds;
-                    }
-                    foreach (Client other in Session(client))
-                    {
-                        Write(other, new Message { Type = MessageType.Data, UserId = client.Join.UserId, RuntimeData = client.Data });
-                    }
+                    client.Data.Time = client.DataTime + (int)DateTime.UtcNow.Subtract(client.DataReceived).TotalMilliseconds;
+                    RelayData(client);
                 }
+            }
+        }
+
+        private void RelayData(Client client)
+        {
+            foreach (Client other in Session(client))
+            {
+                Write(other, new Message { Type = MessageType.Data, UserId = client.Join.UserId, RuntimeData = client.Data });
             }
         }
 

@@ -215,23 +215,48 @@ namespace Training.Tests.Network
             float distance = netRider.RouteDistance;
             game.Run(0.5);
             Assert.Equal(distance, netRider.RouteDistance);
+
+            // A racer's data is the race time it was taken at: when it stops, he stops within about 10 s.
+            route.onlineRaceId = 9;
+            route.race = true;
+            DateTime start = DateTime.UtcNow.AddSeconds(2);
+            route.onlineRaceStart = start.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
+            using var racer = new NetPlayer(port, Join(BobID, "Bob", route.routeID, 9));
+            game = new GameRun();
+            game.Send("set_environment", new EnvironmentData());
+            game.Send("set_route", route);
+            game.Send("add_rider", new AddRiderData { ID = RideTests.UserID, name = "Anna", weight = 70, bikeWeight = 9, ftp = 250 });
+            controller = game.Scene.RouteTrainingController;
+            Assert.True(game.RunUntil(() => controller.Training.IsRunning && controller.NetRiders.Count == 1, 8));
+            netRider = controller.GetNetRiderByUserID(BobID);
+            racer.Send(Data(RiderStatus.Running, 10, 5, (int)DateTime.UtcNow.Subtract(start).TotalMilliseconds));
+            Assert.True(game.RunUntil(() => netRider.Speed == 5, 3));
+            distance = -1;
+            Assert.True(game.RunUntil(() => distance == (distance = netRider.RouteDistance), 13));
+            game.Run(1.5);
+            Assert.Equal(distance, netRider.RouteDistance);
+            Assert.InRange(distance, 10, 199);
         }
 
         [Fact]
         public void ServerThatCannotBeReachedShowsAnErrorThatQuits()
         {
-            SetRouteData route = Route(200);
-            route.multiplayerServer = $"127.0.0.1:{FreePort()}";
-            var game = new GameRun();
-            game.Send("set_environment", new EnvironmentData());
-            game.Send("set_route", route);
-            game.Send("add_rider", new AddRiderData { ID = RideTests.UserID, name = "Anna" });
-            Assert.True(game.RunUntil(() => game.Screen().Contains("Multiplayer server cannot be reached.")));
-            Assert.False(game.Scene.MessagingController.IsNetworkInitializationCompleted());
-            Assert.DoesNotContain("Start Training", game.Screen());
+            // A server without a port cannot be reached either.
+            foreach (string address in new[] { $"127.0.0.1:{FreePort()}", "127.0.0.1" })
+            {
+                SetRouteData route = Route(200);
+                route.multiplayerServer = address;
+                var game = new GameRun();
+                game.Send("set_environment", new EnvironmentData());
+                game.Send("set_route", route);
+                game.Send("add_rider", new AddRiderData { ID = RideTests.UserID, name = "Anna" });
+                Assert.True(game.RunUntil(() => game.Screen().Contains("Multiplayer server cannot be reached.")));
+                Assert.False(game.Scene.MessagingController.IsNetworkInitializationCompleted());
+                Assert.DoesNotContain("Start Training", game.Screen());
 
-            game.Input("click UIContainer/errorDialog/button");
-            Assert.Single(game.Sent("quit"));
+                game.Input("click UIContainer/errorDialog/button");
+                Assert.Single(game.Sent("quit"));
+            }
         }
     }
 }
