@@ -21,7 +21,7 @@ namespace Player
         private const int FrameMilliseconds = 20;
 
         /// <summary>
-        /// <c>[--route-poses FILE] [--screen WIDTHxHEIGHT]</c>; stdin lines: <c>&lt;type&gt; &lt;json&gt;</c>,
+        /// <c>[--route-poses FILE] [--screen WIDTHxHEIGHT] [--ghost-riders]</c>; stdin lines: <c>&lt;type&gt; &lt;json&gt;</c>,
         /// <c>click &lt;path&gt;</c>, <c>set &lt;path&gt; &lt;value&gt;</c>, <c>drag &lt;path&gt; &lt;dx&gt; &lt;dy&gt;</c>,
         /// <c>wait &lt;seconds&gt;</c>, <c>screen</c>.
         /// </summary>
@@ -31,6 +31,7 @@ namespace Player
             int screen = Array.IndexOf(args, "--screen");
             int[] size = screen >= 0 ? Array.ConvertAll(args[screen + 1].Split('x'), int.Parse) : new[] { 1920, 1080 };
             TrainingScene scene = TrainingScene.Build(poses >= 0 ? args[poses + 1] : null, size[0], size[1]);
+            scene.RouteTrainingController.showGhostRiders = Array.IndexOf(args, "--ghost-riders") >= 0;
             scene.MessagingController.OnSend += (type, json) => Console.WriteLine($"{type} {json}");
 
             BlockingCollection<string> lines = new BlockingCollection<string>();

@@ -90,7 +90,10 @@ namespace Player
             {
                 Route = Root<Route>("Route");
                 Route.LoadCameraPoses(new FileInfo(routePosesFile));
-                BuildRouteMarkers();
+                if (Route.cameraPositions != null)
+                {
+                    BuildRouteMarkers();
+                }
             }
 
             RouteTrainingController rtc = RouteTrainingController;

@@ -83,6 +83,12 @@ namespace Mp4Reader
                 {
                     size = long.MaxValue;
                 }
+                if (type == InfoBoxType && size == long.MaxValue)
+                {
+                    MemoryStream rest = new MemoryStream();
+                    stream.CopyTo(rest);
+                    return rest.ToArray();
+                }
                 if (type == InfoBoxType)
                 {
                     byte[] body = new byte[size - headerSize];

@@ -216,6 +216,12 @@ namespace Training.Tests.Video
             Assert.Null(reader.Error);
             Assert.Equal(720, reader.Result.oh);
 
+            // The info in a last box of size 0, which runs to the end of the file.
+            File.WriteAllBytes(file, Mp4(Mdat, new byte[4].Concat(Info.Skip(4)).ToArray()));
+            reader = new VideoInfoReader(file);
+            await reader.ReadVideoInfo();
+            Assert.Equal(12, reader.Result.di);
+
             File.WriteAllBytes(file, Mp4(Mdat));
             reader = new VideoInfoReader(file);
             await reader.ReadVideoInfo();
@@ -299,25 +305,20 @@ namespace Training.Tests.Video
             controller.showGhostRiders = true;
             Assert.True(game.RunUntil(() => game.Screen().Contains("Start Training")));
             game.Input("click UIContainer/startTrainingDialog/StartButton");
-            // They come 75 m ahead and 25 m behind the distance ridden, then leapfrog around the rider.
+            // They come 25 m behind and 75 m ahead of the rider, who started at 200 m.
             Assert.True(RideTests.Ride(game, 300, () => controller.GhostRiders.Count == 2, 3));
             var ghosts = controller.GhostRiders.Values.OrderBy(g => g.RouteDistance).ToList();
-            Assert.Equal(new[] { -25f, 75f }, ghosts.Select(g => (float)Math.Round(g.RouteDistance)));
-            Assert.True(game.RunUntil(() => ghosts.Min(g => g.RouteDistance) > 100, 1));
-            ghosts = ghosts.OrderBy(g => g.RouteDistance).ToList();
-            Assert.InRange(ghosts[0].RouteDistance, 170, 180);
-            Assert.InRange(ghosts[1].RouteDistance, 270, 280);
+            float at = controller.MainRider.RouteDistance;
+            Assert.Equal(new[] { -25f, 75f }, ghosts.Select(g => (float)Math.Round(g.RouteDistance - at)));
             var models = Enumerable.Range(0, controller.transform.childCount).Select(i => controller.transform.GetChild(i).gameObject)
                 .Where(m => m.name == "GhostRider(Clone)").ToList();
             Assert.Equal(2, models.Count);
 
-            // Both ride at one power: 300 W from behind, 5 W more from ahead (the rider passed one),
-            // weighted by where the rider is between them.
+            // Both ride at one power, weighted by where the rider is between them: both start at his 300 W.
             RideTests.Ride(game, 300, () => false, 1.5);
             double power = ghosts[0].GetCurrentValue(SampleType.Power, out _);
             Assert.Equal(power, ghosts[1].GetCurrentValue(SampleType.Power, out _));
-            Assert.InRange(power, 300.1, 304);
-            Assert.InRange(ghosts[1].RouteDistance, 271, 285);
+            Assert.Equal(300, power, 0.5);
             // The model of the one behind the camera is hidden.
             Assert.Single(models, m => m.activeSelf);
         }

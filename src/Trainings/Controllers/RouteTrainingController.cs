@@ -1707,8 +1707,8 @@ namespace Assets.Scripts.Trainings.Controllers
             {
                 GhostRider firstGhostRider = AddGhostRider();
                 GhostRider secondGhostRider = AddGhostRider();
-                firstGhostRider.RouteDistance = MainRider.Distance + 75;
-                secondGhostRider.RouteDistance = MainRider.Distance - 25;
+                firstGhostRider.RouteDistance = MainRider.RouteDistance + 75;
+                secondGhostRider.RouteDistance = MainRider.RouteDistance - 25;
 
                 double time = Training.TotalTime;
                 float targetPower = (float)samples.Average(time - 20, time);

@@ -1,3 +1,5 @@
+// The route video's display. Blending frames (Interpolate, displacement) is the renderer's work, and there
+// is no renderer here: the frames are not blended, only the texture's size is kept.
 using UnityEngine;
 
 namespace Assets.Scripts.Utils.VideoInterpolation
