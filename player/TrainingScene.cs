@@ -139,7 +139,6 @@ namespace Player
             Button(ui.trainingButtons, "MenuButton", "Menu", () => Menu.Show());
             Button(ui.trainingButtons, "MapZoomInButton", "+", SettingsController.MapZoomIn);
             Button(ui.trainingButtons, "MapZoomOutButton", "-", SettingsController.MapZoomOut);
-            Button(ui.trainingButtons, "CloseSecondaryViewButton", "Close secondary view", secondaryViewScript.Disable);
 
             ui.secondaryView = Ui<Canvas>(ui, "secondaryView");
             secondaryViewScript.secondaryView = ui.secondaryView;

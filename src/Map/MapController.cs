@@ -13,12 +13,18 @@ namespace Assets.Scripts.Map
 {
     /// <summary>
     /// The map view of the route, made by the route training controller from its map prefab. Its
-    /// camera follows the main rider's location from the settings' map camera distance and angle;
+    /// camera follows the main rider's location from the settings' map camera distance and angle, with
+    /// the settings' map type and terrain;
     /// the map page's image shows the view, and its "MapText" tells what the view shows.
     /// </summary>
     public class MapController : MonoBehaviour
     {
         private const double MetresPerDegree = 111319.49;
+
+        /// <summary>
+        /// The settings' map types by EnvironmentData.mapType, named as its dropdown offers them.
+        /// </summary>
+        private static readonly string[] MapTypes = { "Map", "Satellite" };
 
         /// <summary>
         /// The map camera, in metres east (x), up (y) and north (z) of the route's start.
@@ -83,8 +89,8 @@ namespace Assets.Scripts.Map
 
             mapText.enabled = SecondaryViewMode
                 || trainingController.trainingPagerController.GetCurrentPage() == TrainingPagerController.Page.Map;
-            mapText.text = string.Format(CultureInfo.InvariantCulture, "Map: {0:0.00000}, {1:0.00000}, heading {2:0}°, camera {3:0} m at {4:0}°",
-                latitude, longitude, bearing, settings.mapCameraDistance, settings.mapCameraAngle);
+            mapText.text = string.Format(CultureInfo.InvariantCulture, "Map: {0:0.00000}, {1:0.00000}, heading {2:0}°, camera {3:0} m at {4:0}°, {5}, terrain {6}",
+                latitude, longitude, bearing, settings.mapCameraDistance, settings.mapCameraAngle, MapTypes[settings.mapType], settings.mapTerrain ? "on" : "off");
         }
     }
 }

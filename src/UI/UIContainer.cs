@@ -109,6 +109,7 @@ namespace Assets.Scripts.UI
             // Rider markers on both charts refresh every 0.5 s instead of every frame.
             InvokeRepeating("UpdateAltitudeCharts", 0f, 0.5f);
             gearing = gearingNormal;
+            phoneSize = UIUtils.IsPhone;
             settingsController.SetGlobalUIScale();
             Initialized = true;
         }

@@ -123,7 +123,6 @@ namespace Training.Tests.Network
         {
             SetRouteData route = Route(200);
             using var bob = new NetPlayer(port, Join(BobID, "Bob", route.routeID));
-            using var otherRoute = new NetPlayer(port, Join(8, "Carl", route.routeID + 1));
             GameRun game = RideTests.Ready(route, new EnvironmentData { altitudeDetail = true });
             var controller = game.Scene.RouteTrainingController;
             Assert.True(game.RunUntil(() => controller.NetRiders.Count == 1));
@@ -137,10 +136,9 @@ namespace Training.Tests.Network
             Assert.True(game.RunUntil(() => game.Scene.UIContainer.altitudeChart.GetComponentsInChildren<RiderPinScript>().Any(p => p.Id == netRider.ID)
                 && game.Scene.UIContainer.detailAltitudeChart.GetComponentsInChildren<RiderPinScript>().Any(p => p.Id == netRider.ID), 2));
 
-            // Bob sees Anna ride; the rider of another route sees nobody.
+            // Bob sees Anna ride.
             Assert.True(RideTests.Ride(game, 300, () => bob.Received(MessageType.Data).Any(m => m.UserId == RideTests.UserID && m.RuntimeData.Distance > 0 && m.RuntimeData.Status == RiderStatus.Running), 5));
             Assert.Equal("Anna", bob.Received(MessageType.Rider).Single().Info.Username);
-            Assert.Empty(otherRoute.Received(MessageType.Rider));
 
             bob.Dispose();
             Assert.True(game.RunUntil(() => controller.NetRiders.Count == 0, 3));

@@ -86,7 +86,10 @@ namespace Training.Tests.Scene
         {
             var game = Ready(HillRoute());
             var controller = game.Scene.RouteTrainingController;
-            controller.RealityLevel = 50;
+            game.Input("click UIContainer/trainingButtons/MenuButton");
+            game.Input("click UIContainer/menu/menuButtons/utilityButtons/settingsButton");
+            game.Input("set UIContainer/menu/settingsPanel/settingsItems/realityLevel/realityLevelSlider 50");
+            game.Input("click UIContainer/menu/settingsPanel/CloseButton");
             game.Input("click UIContainer/startTrainingDialog/StartButton");
             Assert.True(controller.Training.IsRunning);
 
@@ -213,9 +216,11 @@ namespace Training.Tests.Scene
                     new VirtualRiderSamples { type = 4, data = new float[] { 0, 5, 10, 15, 20, 25 } },
                 },
             });
+            // A rider without samples stays at the start.
+            game.Input("add_virtual_rider {\"ID\":8,\"name\":\"Idle\"}");
             var controller = game.Scene.RouteTrainingController;
-            Assert.True(game.RunUntil(() => controller.GetAllRouteRiders().Count == 2));
-            var virtualRider = controller.GetAllRouteRiders().OfType<VirtualRider>().Single();
+            Assert.True(game.RunUntil(() => controller.GetAllRouteRiders().Count == 3));
+            var virtualRider = controller.GetAllRouteRiders().OfType<VirtualRider>().Single(r => r.Name == "Ghost");
 
             game.Input("click UIContainer/startTrainingDialog/StartButton");
             game.Run(2.5);
@@ -223,6 +228,7 @@ namespace Training.Tests.Scene
             Assert.InRange(virtualRider.RouteDistance, expected - 1, expected + 0.2);
             Assert.Equal(5f, virtualRider.Speed);
             Assert.Equal("Ghost", virtualRider.Name);
+            Assert.Equal(0, controller.GetAllRouteRiders().OfType<VirtualRider>().Single(r => r.Name == "Idle").RouteDistance);
         }
     }
 }

@@ -267,7 +267,16 @@ namespace Training.Tests.Scene
             Assert.Equal(0, camera.position.x, 2);
             Assert.Equal(40, camera.position.y, 2);
             Assert.Equal((latitude - 48) * 111319.49 - 69.28, camera.position.z, 1);
-            Assert.Contains("heading 0°, camera 80 m at 30°", game.Screen().Single(t => t.StartsWith("Map: ")));
+            Assert.EndsWith("heading 0°, camera 80 m at 30°, Map, terrain off", game.Screen().Single(t => t.StartsWith("Map: ")));
+
+            // The settings' map type and terrain.
+            game.Input("click UIContainer/trainingButtons/MenuButton");
+            game.Input("click UIContainer/menu/menuButtons/utilityButtons/settingsButton");
+            game.Input("set UIContainer/menu/settingsPanel/settingsItems/mapTypeDropdown 1");
+            game.Input("click UIContainer/menu/settingsPanel/settingsItems/mapTerrainToggle");
+            game.Input("click UIContainer/menu/settingsPanel/CloseButton");
+            game.Frame();
+            Assert.EndsWith("Satellite, terrain on", game.Screen().Single(t => t.StartsWith("Map: ")));
         }
     }
 }

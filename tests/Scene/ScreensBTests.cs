@@ -6,10 +6,10 @@ using System.Net.Sockets;
 using System.Threading.Tasks;
 using Assets.Scripts.Messaging.Data;
 using Assets.Scripts.Routes.Splits;
+using Assets.Scripts.UI;
 using Assets.Scripts.UI.AltitudeCharts;
 using Assets.Scripts.UI.NearbyList;
 using Assets.Scripts.UI.Statistics;
-using Assets.Scripts.Utils.UI;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -355,9 +355,10 @@ namespace Training.Tests.Scene
             game.Frame();
             Assert.Equal(-10, game.Scene.Menu.findRidersScript.GetComponent<RectTransform>().anchoredPosition.y);
 
-            // The next scene reads its own screen size.
-            new GameRun();
-            Assert.False(UIUtils.IsPhone);
+            // The statistics page has no room for the altitude charts.
+            game.Input("click UIContainer/trainingButtons/changeViewButton");
+            Assert.Equal(TrainingPagerController.Page.Statistics, game.Scene.TrainingPager.GetCurrentPage());
+            Assert.True(game.RunUntil(() => !ui.altitudeChart.gameObject.activeSelf && !ui.detailAltitudeChart.gameObject.activeSelf, 1));
         }
 
         /// <summary>

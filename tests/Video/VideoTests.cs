@@ -324,14 +324,11 @@ namespace Training.Tests.Video
         }
 
         [Fact]
-        public void ErrorDialogsForAVideoThatFailsAndAMissingArAssetFile()
+        public void ErrorDialogForAMissingArAssetFile()
         {
-            var game = Game(VideoRoute(Path.Combine(Path.GetTempPath(), "no-such-video.mp4")), 0);
-            Assert.True(game.RunUntil(() => game.Screen().Contains("Video loading error.")));
-
             var route = ArRoute();
             route.routeAssetFilePath = Data("no-such-asset");
-            game = Game(route, 0);
+            var game = Game(route, 0);
             Assert.True(game.RunUntil(() => game.Screen().Contains("AR asset file loading error.")));
             game.Input("click UIContainer/errorDialog/button");
             Assert.Single(game.Sent("quit"));

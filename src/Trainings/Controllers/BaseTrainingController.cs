@@ -209,13 +209,19 @@ namespace Assets.Scripts.Trainings.Controllers
 
         public virtual void PauseRide()
         {
-            logger.Info("Pause ride");
+            if (Training.IsRunning)
+            {
+                logger.Info("Pause ride");
+            }
             Training.Pause();
         }
 
         public virtual void ResumeRide()
         {
-            logger.Info("Resume ride");
+            if (Training.IsPaused)
+            {
+                logger.Info("Resume ride");
+            }
             Training.Resume();
         }
 

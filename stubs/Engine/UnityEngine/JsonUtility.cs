@@ -27,7 +27,10 @@ namespace UnityEngine
             return result;
         }
 
-        /// <summary>As the engine's serializer, a missing field of a [Serializable] class gets a new empty object.</summary>
+        /// <summary>
+        /// As the engine's serializer, a missing array or list field comes out empty, and a missing field
+        /// of a [Serializable] class gets a new empty object.
+        /// </summary>
         private static void Fill(object obj)
         {
             if (obj is null)
@@ -39,7 +42,11 @@ namespace UnityEngine
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.DeclaredOnly))
                 {
                     Type type = f.FieldType;
-                    if (type.IsClass && !type.IsAbstract && type != typeof(string) && !type.IsArray && !type.IsGenericType
+                    if ((type.IsArray || type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)) && f.GetValue(obj) is null)
+                    {
+                        f.SetValue(obj, type.IsArray ? Array.CreateInstance(type.GetElementType(), 0) : Activator.CreateInstance(type));
+                    }
+                    else if (type.IsClass && !type.IsAbstract && type != typeof(string) && !type.IsArray && !type.IsGenericType
                         && type.IsDefined(typeof(SerializableAttribute), false) && type.Assembly != typeof(object).Assembly)
                     {
                         object value = f.GetValue(obj) ?? Activator.CreateInstance(type, true);
