@@ -83,14 +83,14 @@ namespace Mp4Reader
                 {
                     size = long.MaxValue;
                 }
-                if (type == InfoBoxType && size == long.MaxValue)
-                {
-                    MemoryStream rest = new MemoryStream();
-                    stream.CopyTo(rest);
-                    return rest.ToArray();
-                }
                 if (type == InfoBoxType)
                 {
+                    if (size == long.MaxValue)
+                    {
+                        MemoryStream rest = new MemoryStream();
+                        stream.CopyTo(rest);
+                        return rest.ToArray();
+                    }
                     byte[] body = new byte[size - headerSize];
                     stream.ReadExactly(body);
                     return body;

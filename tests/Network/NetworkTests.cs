@@ -61,6 +61,18 @@ namespace Training.Tests.Network
             return route;
         }
 
+        /// <summary>
+        /// A new game with the route and Anna sent as the companion app sends them.
+        /// </summary>
+        private static GameRun Game(SetRouteData route)
+        {
+            var game = new GameRun();
+            game.Send("set_environment", new EnvironmentData());
+            game.Send("set_route", route);
+            game.Send("add_rider", new AddRiderData { ID = RideTests.UserID, name = "Anna", weight = 70, bikeWeight = 9, ftp = 250 });
+            return game;
+        }
+
         private static Message Join(int userId, string name, int routeId, int raceId = 0)
         {
             return new Message { Type = MessageType.Join, UserId = userId, RouteId = routeId, RaceId = raceId, Info = new RiderInfo { Username = name, Ftp = 200 } };
@@ -220,10 +232,7 @@ namespace Training.Tests.Network
             DateTime start = DateTime.UtcNow.AddSeconds(2);
             route.onlineRaceStart = start.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
             using var racer = new NetPlayer(port, Join(BobID, "Bob", route.routeID, 9));
-            game = new GameRun();
-            game.Send("set_environment", new EnvironmentData());
-            game.Send("set_route", route);
-            game.Send("add_rider", new AddRiderData { ID = RideTests.UserID, name = "Anna", weight = 70, bikeWeight = 9, ftp = 250 });
+            game = Game(route);
             controller = game.Scene.RouteTrainingController;
             Assert.True(game.RunUntil(() => controller.Training.IsRunning && controller.NetRiders.Count == 1, 8));
             netRider = controller.GetNetRiderByUserID(BobID);
@@ -244,10 +253,7 @@ namespace Training.Tests.Network
             {
                 SetRouteData route = Route(200);
                 route.multiplayerServer = address;
-                var game = new GameRun();
-                game.Send("set_environment", new EnvironmentData());
-                game.Send("set_route", route);
-                game.Send("add_rider", new AddRiderData { ID = RideTests.UserID, name = "Anna" });
+                var game = Game(route);
                 Assert.True(game.RunUntil(() => game.Screen().Contains("Multiplayer server cannot be reached.")));
                 Assert.False(game.Scene.MessagingController.IsNetworkInitializationCompleted());
                 Assert.DoesNotContain("Start Training", game.Screen());

@@ -43,11 +43,12 @@ namespace Training.Tests.Scene
         }
 
         /// <summary>
-        /// Settings, route and the rider sent as the companion app does, until the start dialog shows.
+        /// Settings, route and the rider sent as the companion app does (to a new game unless given),
+        /// until the start dialog shows.
         /// </summary>
-        public static GameRun Ready(SetRouteData route, EnvironmentData settings = null, string activityPath = "", string warmupPath = "")
+        public static GameRun Ready(SetRouteData route, EnvironmentData settings = null, string activityPath = "", string warmupPath = "", GameRun game = null)
         {
-            var game = new GameRun();
+            game ??= new GameRun();
             game.Send("set_environment", settings ?? new EnvironmentData { autoPause = true });
             game.Send("set_route", route);
             game.Send("add_rider", new AddRiderData
@@ -165,9 +166,7 @@ namespace Training.Tests.Scene
             string path = ActivityPath("second");
             var route = HillRoute();
             route.routeName = "Second hill";
-            game.Send("set_route", route);
-            game.Send("add_rider", new AddRiderData { ID = UserID, name = "Anna", weight = 70, bikeWeight = 9, ftp = 250, mainTrainingFilePath = path });
-            Assert.True(game.RunUntil(() => game.Screen().Contains("Start Training")));
+            Ready(route, activityPath: path, game: game);
             Assert.Contains("Second hill", game.Screen());
             game.Input("click UIContainer/startTrainingDialog/StartButton");
             Assert.True(Ride(game, 400, () => controller.MainRider.IsAtFinish));

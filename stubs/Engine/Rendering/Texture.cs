@@ -37,9 +37,7 @@ namespace UnityEngine
         /// <summary>A texture of width x height pixels, all clear.</summary>
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain, bool linear)
         {
-            this.width = width;
-            this.height = height;
-            pixels = new Color[width * height];
+            SetSize(width, height);
         }
 
         /// <summary>Sets the pixel at (x, y), y from the bottom.</summary>
