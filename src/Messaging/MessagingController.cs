@@ -93,8 +93,11 @@ namespace Assets.Scripts.Messaging
                     AddSample(JsonUtility.FromJson<AddSampleData>(json));
                     break;
                 case "unload_route":
-                    // The riders of the warm-up and cool-down go too, so that a new route can take them again.
+                    // The riders of the warm-up and cool-down go too, so that a new route can take them again,
+                    // and the rider leaves the route's multiplayer session.
                     routeTrainingController.StartCoroutine(routeTrainingController.Destroy());
+                    NetworkController?.Close();
+                    NetworkController = null;
                     warmupController.Reset();
                     cooldownController.Reset();
                     break;

@@ -24,6 +24,7 @@ namespace Assets.Scripts.Network
 
         protected readonly RouteTrainingController trainingController;
         private readonly ConcurrentQueue<Message> received = new ConcurrentQueue<Message>();
+        private TcpClient client;
         private StreamWriter writer;
         private volatile bool connected;
         private volatile bool closed;
@@ -56,7 +57,7 @@ namespace Assets.Scripts.Network
                 int colon = server.LastIndexOf(':');
                 string host = server.Substring(0, colon);
                 int port = int.Parse(server.Substring(colon + 1));
-                TcpClient client = new TcpClient();
+                client = new TcpClient();
                 client.Connect(host, port);
                 writer = new StreamWriter(client.GetStream()) { AutoFlush = true };
                 connected = true;
@@ -73,6 +74,14 @@ namespace Assets.Scripts.Network
             }
             connected = false;
             closed = true;
+        }
+
+        /// <summary>
+        /// Ends the connection, so that the server tells the others that the rider has left.
+        /// </summary>
+        public void Close()
+        {
+            client?.Close();
         }
 
         /// <summary>

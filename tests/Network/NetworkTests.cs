@@ -157,6 +157,19 @@ namespace Training.Tests.Network
         }
 
         [Fact]
+        public void UnloadedRouteLeavesTheSession()
+        {
+            SetRouteData route = Route(200);
+            using var bob = new NetPlayer(port, Join(BobID, "Bob", route.routeID));
+            GameRun game = RideTests.Ready(route, new EnvironmentData());
+            Assert.True(game.RunUntil(() => bob.Received(MessageType.Rider).Any()));
+
+            game.Input("unload_route {}");
+            Assert.True(game.RunUntil(() => bob.Received(MessageType.Left).Any(m => m.UserId == RideTests.UserID), 3));
+            Assert.True(game.Scene.MessagingController.IsNetworkInitializationCompleted());
+        }
+
+        [Fact]
         public void OnlineRaceRunsFromCountdownThroughSplitsToResults()
         {
             SetRouteData route = Route(20);

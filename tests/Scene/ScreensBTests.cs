@@ -5,7 +5,6 @@ using System.Net;
 using System.Net.Sockets;
 using System.Threading.Tasks;
 using Assets.Scripts.Messaging.Data;
-using Assets.Scripts.Routes.Splits;
 using Assets.Scripts.UI;
 using Assets.Scripts.UI.AltitudeCharts;
 using Assets.Scripts.UI.NearbyList;
@@ -96,14 +95,8 @@ namespace Training.Tests.Scene
             var rider = game.Scene.RouteTrainingController.MainRider;
             Rider(game, 7, "Ghost", 300);
             Rider(game, 9, "Far", 2000);
-            game.Send("set_splits", new SetSplitsData
-            {
-                splits = new[]
-                {
-                    new SplitResult { name = "Top", distance = 1500, results = new UserSplitResult[0] },
-                    new SplitResult { name = "Finish", distance = 3000, results = new UserSplitResult[0] },
-                },
-            });
+            // Splits without results read as splits that have none.
+            game.Input("set_splits {\"splits\":[{\"name\":\"Top\",\"distance\":1500},{\"name\":\"Finish\",\"distance\":3000}]}");
             Assert.True(game.RunUntil(() => Pins(ui.altitudeChart).Count == 2));
 
             // Uphill is redder than downhill; the alpha carries the height, the top is full.

@@ -1,6 +1,7 @@
 // Stand-in of the Unity engine's JsonUtility, handing on to Newtonsoft.Json: public and
 // [SerializeField] fields are written and read, properties are not.
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
 using Newtonsoft.Json;
@@ -29,7 +30,7 @@ namespace UnityEngine
 
         /// <summary>
         /// As the engine's serializer, a missing array or list field comes out empty, and a missing field
-        /// of a [Serializable] class gets a new empty object.
+        /// of a [Serializable] class gets a new empty object, in the items of arrays and lists too.
         /// </summary>
         private static void Fill(object obj)
         {
@@ -42,9 +43,19 @@ namespace UnityEngine
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.DeclaredOnly))
                 {
                     Type type = f.FieldType;
-                    if ((type.IsArray || type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)) && f.GetValue(obj) is null)
+                    if (type.IsArray || type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
                     {
-                        f.SetValue(obj, type.IsArray ? Array.CreateInstance(type.GetElementType(), 0) : Activator.CreateInstance(type));
+                        if (f.GetValue(obj) is not IList items)
+                        {
+                            f.SetValue(obj, type.IsArray ? Array.CreateInstance(type.GetElementType(), 0) : Activator.CreateInstance(type));
+                        }
+                        else
+                        {
+                            foreach (object item in items)
+                            {
+                                Fill(item);
+                            }
+                        }
                     }
                     else if (type.IsClass && !type.IsAbstract && type != typeof(string) && !type.IsArray && !type.IsGenericType
                         && type.IsDefined(typeof(SerializableAttribute), false) && type.Assembly != typeof(object).Assembly)
