@@ -28,10 +28,10 @@ namespace Player
         {
             GameObject chart = Prefab("AltitudeChart");
             AltitudeChart altitude = Add<AltitudeChart>(chart.transform);
+            altitude.chartColorGradient = SlopeGradient();
             builder.Fill(altitude, true);
             Add<RiderPositionDragger>(chart.transform);
             altitude.riderPrefab = RiderPinPrefab();
-            altitude.chartColorGradient = SlopeGradient();
             altitude.splitPrefab = Prefab("Split");
             Add<Image>(altitude.splitPrefab.transform);
             return chart;
@@ -41,9 +41,9 @@ namespace Player
         {
             GameObject chart = Prefab("DetailAltitudeChart");
             DetailAltitudeChart detail = Add<DetailAltitudeChart>(chart.transform);
+            detail.chartColorGradient = SlopeGradient();
             builder.Fill(detail, true);
             detail.riderPrefab = RiderPinPrefab();
-            detail.chartColorGradient = SlopeGradient();
             return chart;
         }
 

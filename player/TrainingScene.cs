@@ -102,8 +102,6 @@ namespace Player
             rtc.videoPlayer = videoPlayer.AddComponent<VideoPlayer>();
             rtc.videoInterpolator = interpolator;
             rtc.mediaPlayer = Add<MediaPlayer>(Node(rtc, "MediaPlayer", false).transform);
-            rtc.zDepthMaterial = new Material();
-            rtc.zDepthShadowsMaterial = new Material();
             BuildRiderPrefabs();
             rtc.mapPrefab = Prefab("Map", false);
             builder.Fill(Add<Assets.Scripts.Map.MapController>(rtc.mapPrefab.transform), true);
@@ -244,13 +242,9 @@ namespace Player
             };
             builder.Fill(script);
             CurrentValuesPanel view = script.currentValuesPanel;
-            view.trainingTime.transform.SetParent(view.trainingTimeBackground.transform);
-            foreach (Component c in new Component[] { view.heartRate, view.heartRateZone, view.hrIcon })
-            {
-                c.transform.SetParent(view.heartRatePanel.transform);
-            }
-            view.cadence.transform.SetParent(view.cadencePanel.transform);
-            view.cadenceIcon.transform.SetParent(view.cadencePanel.transform);
+            Under(view.trainingTimeBackground.transform, view.trainingTime);
+            Under(view.heartRatePanel, view.heartRate, view.heartRateZone, view.hrIcon);
+            Under(view.cadencePanel, view.cadence, view.cadenceIcon);
             view.unitsKmph.text = "km/h";
             view.unitsMph.text = "mph";
             Label(view.power, "Units", "W");

@@ -8,6 +8,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text.Json;
 using System.Threading;
+using MPCommon;
 using MPCommon.Messages;
 
 namespace MultiplayerServer
@@ -122,7 +123,7 @@ namespace MultiplayerServer
                     case MessageType.Data:
                         client.Data = message.RuntimeData;
                         client.DataTime = message.RuntimeData.Time;
-                        client.DataReceived = DateTime.UtcNow;
+                        client.DataReceived = UtcTimeSource.Now;
                         if (client.Join != null && client.Join.RaceId != 0)
                         {
                             RelayData(client);
@@ -157,7 +158,7 @@ namespace MultiplayerServer
             {
                 foreach (Client client in clients.Where(c => c.Join != null && c.Data != null && c.Join.RaceId == 0))
                 {
-                    client.Data.Time = client.DataTime + (int)DateTime.UtcNow.Subtract(client.DataReceived).TotalMilliseconds;
+                    client.Data.Time = client.DataTime + (int)UtcTimeSource.Now.Subtract(client.DataReceived).TotalMilliseconds;
                     RelayData(client);
                 }
             }

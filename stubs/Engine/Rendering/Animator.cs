@@ -1,38 +1,39 @@
-// Stand-in of the Unity engine's Animator and TextMesh: they keep the values set on them.
-using System.Collections.Generic;
-
+// Stand-in of the Unity engine's Animator and TextMesh: with no renderer, the animator plays nothing; the
+// text mesh keeps its text.
 namespace UnityEngine
 {
-    /// <summary>Plays a model's animations (here: keeps its parameters and state).</summary>
+    /// <summary>Plays a model's animations (here: nothing to play).</summary>
     public class Animator : Behaviour
     {
-        private Dictionary<string, float> floats = new Dictionary<string, float>();
-        private Dictionary<string, int> integers = new Dictionary<string, int>();
-        private HashSet<string> triggers = new HashSet<string>();
-        private string state;
-        private float stateTime;
-
         /// <summary>Sets a float parameter.</summary>
-        public void SetFloat(string name, float value) => floats[name] = value;
+        public void SetFloat(string name, float value)
+        {
+        }
 
         /// <summary>Sets an int parameter.</summary>
-        public void SetInteger(string name, int value) => integers[name] = value;
+        public void SetInteger(string name, int value)
+        {
+        }
 
         /// <summary>Sets a trigger.</summary>
-        public void SetTrigger(string name) => triggers.Add(name);
+        public void SetTrigger(string name)
+        {
+        }
 
         /// <summary>Clears a trigger.</summary>
-        public void ResetTrigger(string name) => triggers.Remove(name);
+        public void ResetTrigger(string name)
+        {
+        }
 
         /// <summary>Jumps to a state at a normalized time.</summary>
         public void Play(string stateName, int layer, float normalizedTime)
         {
-            state = stateName;
-            stateTime = normalizedTime;
         }
 
         /// <summary>Advances the animation by deltaTime seconds.</summary>
-        public void Update(float deltaTime) => stateTime += deltaTime;
+        public void Update(float deltaTime)
+        {
+        }
     }
 
     /// <summary>3D text.</summary>

@@ -6,7 +6,7 @@ namespace UnityEngine
     public class Renderer : Component
     {
         private Material[] slots = new Material[0];
-        private bool ownsSlots;
+        [System.NonSerialized] private bool ownsSlots;
 
         /// <summary>Whether it draws.</summary>
         public bool enabled { get; set; } = true;
@@ -24,26 +24,29 @@ namespace UnityEngine
         /// <summary>First material, this renderer's own copy (made on first read).</summary>
         public Material material
         {
-            get { return materials.Length > 0 ? slots[0] : null; }
+            get { return Owned().Length > 0 ? slots[0] : null; }
             set { SetSlots(new[] { value }); }
         }
 
         /// <summary>All materials, this renderer's own copies (made on first read).</summary>
         public Material[] materials
         {
-            get
-            {
-                if (!ownsSlots)
-                {
-                    for (int i = 0; i < slots.Length; i++)
-                    {
-                        slots[i] = slots[i] == null ? null : new Material(slots[i]);
-                    }
-                    ownsSlots = true;
-                }
-                return (Material[])slots.Clone();
-            }
+            get { return (Material[])Owned().Clone(); }
             set { SetSlots((Material[])value.Clone()); }
+        }
+
+        /// <summary>The slots, made this renderer's own copies on first use; a clone makes its own again.</summary>
+        private Material[] Owned()
+        {
+            if (!ownsSlots)
+            {
+                for (int i = 0; i < slots.Length; i++)
+                {
+                    slots[i] = slots[i] == null ? null : new Material(slots[i]);
+                }
+                ownsSlots = true;
+            }
+            return slots;
         }
 
         private void SetSlots(Material[] value)
