@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Net;
 using System.Net.Sockets;
 using System.Text.Json;
 using System.Threading;
@@ -30,7 +29,7 @@ namespace Training.Tests.Network
     {
         private const int BobID = 7;
 
-        private readonly int port = FreePort();
+        private readonly int port = HttpServer.FreePort();
         private readonly Server server;
 
         public NetworkTests()
@@ -44,19 +43,9 @@ namespace Training.Tests.Network
             server.Stop();
         }
 
-        private static int FreePort()
-        {
-            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int free = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return free;
-        }
-
         private SetRouteData Route(double length)
         {
-            SetRouteData route = RideTests.HillRoute();
-            route.points = new[] { RideTests.Point(0, 100), RideTests.Point(length, 100) };
+            SetRouteData route = RideTests.FlatRoute(length);
             route.multiplayerServer = $"127.0.0.1:{port}";
             return route;
         }
@@ -262,7 +251,7 @@ namespace Training.Tests.Network
         public void ServerThatCannotBeReachedShowsAnErrorThatQuits()
         {
             // A server without a port cannot be reached either.
-            foreach (string address in new[] { $"127.0.0.1:{FreePort()}", "127.0.0.1" })
+            foreach (string address in new[] { $"127.0.0.1:{HttpServer.FreePort()}", "127.0.0.1" })
             {
                 SetRouteData route = Route(200);
                 route.multiplayerServer = address;

@@ -37,6 +37,13 @@ namespace Training.Tests.Scene
             };
         }
 
+        public static SetRouteData FlatRoute(double length)
+        {
+            SetRouteData route = HillRoute();
+            route.points = new[] { Point(0, 100), Point(length, 100) };
+            return route;
+        }
+
         public static string ActivityPath(string name)
         {
             return Path.Combine(Path.GetTempPath(), $"training-tests-{name}-{Guid.NewGuid():N}.json");
@@ -203,9 +210,7 @@ namespace Training.Tests.Scene
         [Fact]
         public void VirtualRiderReplaysItsSamples()
         {
-            var route = HillRoute();
-            route.points = new[] { Point(0, 100), Point(1000, 100) };
-            var game = Ready(route);
+            var game = Ready(FlatRoute(1000));
             game.Send("add_virtual_rider", new AddVirtualRiderData
             {
                 ID = 7, name = "Ghost", ftp = 300,
@@ -219,7 +224,7 @@ namespace Training.Tests.Scene
             game.Input("add_virtual_rider {\"ID\":8,\"name\":\"Idle\"}");
             var controller = game.Scene.RouteTrainingController;
             Assert.True(game.RunUntil(() => controller.GetAllRouteRiders().Count == 3));
-            var virtualRider = controller.GetAllRouteRiders().OfType<VirtualRider>().Single(r => r.Name == "Ghost");
+            var virtualRider = controller.GetAllRouteRiders().OfType<VirtualRider>().Single(r => r.UserID == 7);
 
             game.Input("click UIContainer/startTrainingDialog/StartButton");
             game.Run(2.5);

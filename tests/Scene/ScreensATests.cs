@@ -19,13 +19,6 @@ namespace Training.Tests.Scene
     /// </summary>
     public class ScreensATests
     {
-        private static SetRouteData FlatRoute(double length)
-        {
-            SetRouteData route = HillRoute();
-            route.points = new[] { Point(0, 100), Point(length, 100) };
-            return route;
-        }
-
         private static bool Shows(GameRun game, params string[] texts)
         {
             var screen = game.Screen();
@@ -251,9 +244,7 @@ namespace Training.Tests.Scene
         [Fact]
         public void MapCameraFollowsTheRiderAtTheZoomedDistanceAndAngle()
         {
-            var route = HillRoute();
-            route.points = new[] { Point(0, 100), Point(100, 100) };
-            var game = Ready(route, new EnvironmentData { mapCameraAngle = 30 });
+            var game = Ready(FlatRoute(100), new EnvironmentData { mapCameraAngle = 30 });
             var controller = game.Scene.RouteTrainingController;
             var camera = controller.GetComponentInChildren<MapController>().mapCamera;
             game.Input("click UIContainer/startTrainingDialog/StartButton");

@@ -1,9 +1,5 @@
-using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
-using System.Threading.Tasks;
 using Assets.Scripts.Messaging.Data;
 using Assets.Scripts.UI;
 using Assets.Scripts.UI.AltitudeCharts;
@@ -54,9 +50,9 @@ namespace Training.Tests.Scene
         }
 
         /// <summary>
-        /// A virtual rider that stays at distance, riding at power.
+        /// A virtual rider that stays at distance, riding at 150 W.
         /// </summary>
-        private static void Rider(GameRun game, int id, string name, float distance, string avatarUrl = null, float power = 150)
+        private static void Rider(GameRun game, int id, string name, float distance, string avatarUrl = null)
         {
             float[] Repeat(float v) => Enumerable.Repeat(v, 60).ToArray();
             game.Send("add_virtual_rider", new AddVirtualRiderData
@@ -64,7 +60,7 @@ namespace Training.Tests.Scene
                 ID = id, name = name, ftp = 300, avatarUrl = avatarUrl,
                 samples = new[]
                 {
-                    new VirtualRiderSamples { type = 0, data = Repeat(power) },
+                    new VirtualRiderSamples { type = 0, data = Repeat(150) },
                     new VirtualRiderSamples { type = 3, data = Repeat(0) },
                     new VirtualRiderSamples { type = 4, data = Repeat(distance) },
                 },
@@ -158,17 +154,17 @@ namespace Training.Tests.Scene
         [Fact]
         public void NearbyListShowsTheClosestRidersWithGapsFtpAndAvatars()
         {
-            using var server = new AvatarServer();
+            using var server = AvatarServer();
             var game = Start(Route(), new EnvironmentData { autoPause = true });
             var nearby = game.Scene.SettingsController.nearbyList;
             var rider = game.Scene.RouteTrainingController.MainRider;
             game.Run(0.6);
             Assert.False(nearby.gameObject.activeSelf);
 
-            Rider(game, 7, "Ghost", 300, server.Url + "avatars/32", 150);
+            Rider(game, 7, "Ghost", 300, server.Url + "avatars/32");
             Rider(game, 8, "Bob", 100, server.Url + "missing/8");
-            Rider(game, 9, "Cleo", 310, server.Url + "avatars/48", 150);
-            Rider(game, 10, "Dora", 320, server.Url + "text/10", 150);
+            Rider(game, 9, "Cleo", 310, server.Url + "avatars/48");
+            Rider(game, 10, "Dora", 320, server.Url + "text/10");
             game.Input("click UIContainer/startTrainingDialog/StartButton");
             NearbyRiderDetailItem Item(string name) =>
                 nearby.GetComponentsInChildren<NearbyRiderDetailItem>().FirstOrDefault(i => i.RiderName.text == name);
@@ -195,7 +191,7 @@ namespace Training.Tests.Scene
         [Fact]
         public void FindRidersListsUpToThreeAndFollowingMovesTheMainRider()
         {
-            using var server = new AvatarServer();
+            using var server = AvatarServer();
             var game = Start(Route(), new EnvironmentData { avatarBaseUrl = server.Url + "avatars/" });
             foreach (var (id, name, distance) in new[] { (9, "Gordon", 400f), (10, "Golda", 200f), (11, "Gopher", 100f), (12, "Gonzo", 700f), (7, "Ghost", 300f) })
             {
@@ -358,55 +354,14 @@ namespace Training.Tests.Scene
         /// Serves at a path ending in n a PNG avatar n pixels square, under /text/ a text, and under
         /// /missing/ nothing.
         /// </summary>
-        private sealed class AvatarServer : IDisposable
+        private static HttpServer AvatarServer()
         {
-            private readonly HttpListener listener = new HttpListener();
-            public readonly string Url;
-            public readonly List<string> Paths = new List<string>();
-
-            public AvatarServer()
+            return new HttpServer(path =>
             {
-                var probe = new TcpListener(IPAddress.Loopback, 0);
-                probe.Start();
-                Url = $"http://localhost:{((IPEndPoint)probe.LocalEndpoint).Port}/";
-                probe.Stop();
-                listener.Prefixes.Add(Url);
-                listener.Start();
-                Task.Run(Serve);
-            }
-
-            private async Task Serve()
-            {
-                while (listener.IsListening)
-                {
-                    HttpListenerContext context;
-                    try
-                    {
-                        context = await listener.GetContextAsync();
-                    }
-                    catch (Exception)
-                    {
-                        return;
-                    }
-                    string path = context.Request.Url.AbsolutePath;
-                    lock (Paths) Paths.Add(path);
-                    context.Response.StatusCode = path.StartsWith("/missing/") ? 404 : 200;
-                    byte side = byte.Parse(path.Substring(path.LastIndexOf('/') + 1));
-                    context.Response.OutputStream.Write(path.StartsWith("/text/") ? System.Text.Encoding.ASCII.GetBytes("not an image")
-                        : new byte[] { 0x89, 0x50, 0x4E, 0x47, 13, 10, 26, 10, 0, 0, 0, 13, 0x49, 0x48, 0x44, 0x52, 0, 0, 0, side, 0, 0, 0, side, 8, 6, 0, 0, 0 });
-                    context.Response.Close();
-                }
-            }
-
-            public bool Requested(string path)
-            {
-                lock (Paths) return Paths.Contains(path);
-            }
-
-            public void Dispose()
-            {
-                listener.Close();
-            }
+                byte side = byte.Parse(path.Substring(path.LastIndexOf('/') + 1));
+                return (path.StartsWith("/missing/") ? 404 : 200, path.StartsWith("/text/") ? System.Text.Encoding.ASCII.GetBytes("not an image")
+                    : new byte[] { 0x89, 0x50, 0x4E, 0x47, 13, 10, 26, 10, 0, 0, 0, 13, 0x49, 0x48, 0x44, 0x52, 0, 0, 0, side, 0, 0, 0, side, 8, 6, 0, 0, 0 });
+            });
         }
     }
 }

@@ -1,8 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Runtime.CompilerServices;
 using System.Text;
 using System.Threading.Tasks;
@@ -44,8 +42,7 @@ namespace Training.Tests.Video
         /// </summary>
         private static SetRouteData VideoRoute(string videoUrl)
         {
-            var route = RideTests.HillRoute();
-            route.points = new[] { RideTests.Point(0, 100), RideTests.Point(1000, 100) };
+            var route = RideTests.FlatRoute(1000);
             route.videoPoints = new[] { new VideoPoint { distance = 0, time = 0 }, new VideoPoint { distance = 1000, time = 100 } };
             route.videoUrl = videoUrl;
             return route;
@@ -98,39 +95,9 @@ namespace Training.Tests.Video
         /// <summary>
         /// Serves the file at /route_ar.mp4 on the loopback, anything else 404, until disposed.
         /// </summary>
-        private sealed class VideoServer : IDisposable
+        private static HttpServer VideoServer(byte[] video)
         {
-            private readonly HttpListener listener = new HttpListener();
-            public readonly string Url;
-
-            public VideoServer(byte[] video)
-            {
-                var probe = new TcpListener(IPAddress.Loopback, 0);
-                probe.Start();
-                Url = $"http://127.0.0.1:{((IPEndPoint)probe.LocalEndpoint).Port}/";
-                probe.Stop();
-                listener.Prefixes.Add(Url);
-                listener.Start();
-                Task.Run(() =>
-                {
-                    while (listener.IsListening)
-                    {
-                        var context = listener.GetContext();
-                        bool found = context.Request.Url.AbsolutePath == "/route_ar.mp4";
-                        context.Response.StatusCode = found ? 200 : 404;
-                        if (found)
-                        {
-                            context.Response.OutputStream.Write(video);
-                        }
-                        context.Response.Close();
-                    }
-                });
-            }
-
-            public void Dispose()
-            {
-                listener.Close();
-            }
+            return new HttpServer(path => path == "/route_ar.mp4" ? (200, video) : (404, new byte[0]));
         }
 
         [Fact]
@@ -171,7 +138,7 @@ namespace Training.Tests.Video
             Assert.True(interpolator.Interpolate);
             File.Delete(file);
 
-            using var server = new VideoServer(mp4);
+            using var server = VideoServer(mp4);
             route = VideoRoute(server.Url + "route_ar.mp4");
             route.useOpticalFlow = true;
             game = Game(route, 0, settings: settings);
@@ -184,7 +151,7 @@ namespace Training.Tests.Video
         [Fact]
         public void WithoutMetadataAStreamFallsBackToThePlainVideoAndAFileFails()
         {
-            using var server = new VideoServer(Mp4(Info, Mdat));
+            using var server = VideoServer(Mp4(Info, Mdat));
             var route = VideoRoute(server.Url + "missing_ar.mp4");
             route.useOpticalFlow = true;
             var game = Game(route, 0, settings: new EnvironmentData { videoSmooth = true });
