@@ -90,9 +90,16 @@ namespace Player
             {
                 Route = Root<Route>("Route");
                 Route.LoadCameraPoses(new FileInfo(routePosesFile));
-                if (Route.cameraPositions != null)
+                if (Route.cameraPositions?.Length > 0)
                 {
                     BuildRouteMarkers();
+                }
+                else
+                {
+                    // Poses that did not load leave no Route in the scene: the route's asset file is loaded.
+                    roots.Remove(Route.gameObject);
+                    Object.Destroy(Route.gameObject);
+                    Route = null;
                 }
             }
 

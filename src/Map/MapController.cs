@@ -89,8 +89,10 @@ namespace Assets.Scripts.Map
 
             mapText.enabled = SecondaryViewMode
                 || trainingController.trainingPagerController.GetCurrentPage() == TrainingPagerController.Page.Map;
+            // A map type without a name shows its number.
+            string mapType = settings.mapType >= 0 && settings.mapType < MapTypes.Length ? MapTypes[settings.mapType] : settings.mapType.ToString(CultureInfo.InvariantCulture);
             mapText.text = string.Format(CultureInfo.InvariantCulture, "Map: {0:0.00000}, {1:0.00000}, heading {2:0}°, camera {3:0} m at {4:0}°, {5}, terrain {6}",
-                latitude, longitude, bearing, settings.mapCameraDistance, settings.mapCameraAngle, MapTypes[settings.mapType], settings.mapTerrain ? "on" : "off");
+                latitude, longitude, bearing, settings.mapCameraDistance, settings.mapCameraAngle, mapType, settings.mapTerrain ? "on" : "off");
         }
     }
 }

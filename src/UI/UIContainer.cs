@@ -130,6 +130,9 @@ namespace Assets.Scripts.UI
             results.Destroy();
             splits.Destroy();
             startRaceCountdownDialog.CancelCountdown();
+            warmupDialog.SetVisibility(false);
+            onlineRacewarmupDialogScript.SetVisibility(false);
+            cooldownDialog.SetVisibility(false);
             Initialized = false;
         }
 

@@ -159,12 +159,15 @@ namespace Training.Tests.Scene
         [Fact]
         public void UnloadedRouteIsFollowedByAnotherRouteWithTheSameRider()
         {
-            var game = Ready(HillRoute());
+            var game = Ready(HillRoute(), new EnvironmentData { autoPause = true, coolDown = true });
             var controller = game.Scene.RouteTrainingController;
             game.Input("click UIContainer/startTrainingDialog/StartButton");
             Assert.True(Ride(game, 400, () => controller.MainRider.IsAtFinish));
+            Assert.True(game.RunUntil(() => game.Screen().Contains("Start again")));
+            game.Input("click UIContainer/trainingFinishedDialog/panel/buttonGroup/EndButton");
+            Assert.True(game.Scene.CooldownController.Training.IsRunning);
 
-            // A route without an AR scene or bundle is torn down within the message.
+            // A route without an AR scene or bundle is torn down within the message, the cool-down with it.
             game.Input("unload_route {}");
             Assert.False(controller.Initialized);
             Assert.Empty(controller.RealRiders);
@@ -175,6 +178,7 @@ namespace Training.Tests.Scene
             route.routeName = "Second hill";
             Ready(route, activityPath: path, game: game);
             Assert.Contains("Second hill", game.Screen());
+            Assert.DoesNotContain("Cool-down", game.Screen());
             game.Input("click UIContainer/startTrainingDialog/StartButton");
             Assert.True(Ride(game, 400, () => controller.MainRider.IsAtFinish));
             Assert.True(game.RunUntil(() => game.Screen().Contains("Start again")));

@@ -99,7 +99,8 @@ namespace Training.Tests.Scene
             var game = new GameRun();
             var route = FlatRoute(16);
             route.race = true;
-            game.Send("set_environment", new EnvironmentData());
+            using var avatars = new HttpServer(path => (404, Array.Empty<byte>()));
+            game.Send("set_environment", new EnvironmentData { avatarBaseUrl = avatars.Url + "avatar/" });
             game.Send("set_route", route);
             game.Send("add_rider", new AddRiderData { ID = UserID, name = "Anna", weight = 70, ftp = 250 });
             UserSplitResult[] Records(double bob, double carl) => new[]
@@ -115,6 +116,7 @@ namespace Training.Tests.Scene
                 },
             });
             Assert.True(game.RunUntil(() => Shows(game, "Start Race", "Bridge", "6", "to go", "Bob", "Carl")));
+            Assert.True(game.RunUntil(() => avatars.Requested("/avatar/2"), 3));
             var training = game.Scene.RouteTrainingController.Training;
 
             game.Input("click UIContainer/startTrainingDialog/StartButton");

@@ -139,6 +139,7 @@ namespace Assets.Scripts.UI.Splits
             resultScript.MainRider = result.currentRiderResult;
             resultScript.LeaderTime = GetLeader().time;
             resultScript.SetResult(result, trainingController.GetAllRouteRiders().ToArray());
+            resultScript.LoadAvatar();
             if (result.currentRiderResult)
                 mainRiderSplitResultScript = resultScript;
         }
