@@ -98,11 +98,10 @@ public class RouteObject : MonoBehaviour
 
             foreach (Renderer r in renderers)
             {
-                // Writing sharedMaterial changes the alpha for every renderer that uses this
-                // material.
-                var tempColor = r.sharedMaterial.color;
+                // The renderer's own material, so objects that share one fade each on their own.
+                var tempColor = r.material.color;
                 tempColor.a = alpha;
-                r.sharedMaterial.color = tempColor;
+                r.material.color = tempColor;
             }
         }
         else

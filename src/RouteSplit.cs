@@ -68,8 +68,8 @@ public class RouteSplit : RouteObject
         }
 
 
-        var tempColor1 = sphere.sharedMaterial.color;
+        var tempColor1 = sphere.material.color;
         tempColor1.a = opacity;
-        sphere.sharedMaterial.color = tempColor1;
+        sphere.material.color = tempColor1;
     }
 }

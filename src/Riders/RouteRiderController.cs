@@ -135,12 +135,12 @@ namespace Assets.Scripts.Riders
                 shoesRenderers[i] = transform.Find("shoes_lod" + i).gameObject.GetComponent<Renderer>();
                 helmRenderers[i] = transform.Find("helm_lod" + i).gameObject.GetComponent<Renderer>();
                 bikeRenderers[i] = transform.Find("bike/lod" + i).gameObject.GetComponent<Renderer>();
-                // Hair is optional per LOD, so hairRenderers can hold null entries; the hair
-                // material loops further down touch every entry.
+                // Hair is optional per LOD; the LODs without it are dropped after this loop.
                 Transform hairTransform = transform.Find("hair_lod" + i);
                 if (hairTransform != null)
                     hairRenderers[i] = hairTransform.gameObject.GetComponent<Renderer>();
             }
+            hairRenderers = hairRenderers.Where(r => r != null).ToArray();
 
             glassesRenderers[0] = transform.Find("glasses_lod12").gameObject.GetComponent<Renderer>();
             glassesRenderers[1] = transform.Find("glasses_lod0").gameObject.GetComponent<Renderer>();

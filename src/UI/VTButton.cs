@@ -30,6 +30,8 @@ namespace Assets.Scripts.UI
             imageRectTransform = imageTransform.GetComponent<RectTransform>();
             Transform textTransform = gameObject.transform.Find("Text");
             textRectTransform = textTransform.GetComponent<RectTransform>();
+            // Size changes before Start were ignored, so the layout is applied once here.
+            OnRectTransformDimensionsChange();
         }
         protected override void OnRectTransformDimensionsChange()
         {

@@ -55,10 +55,17 @@ namespace Assets.Scripts.UI
             foreach (float entry in data)
                 sum += entry;
 
+            // With nothing to share, the chart is left empty.
+            if (sum == 0)
+            {
+                Clear();
+                redraw = false;
+                return;
+            }
+
             // convert to degree
             segmentAngles = new float[data.Length];
-            // Each share becomes degrees of a full circle, e.g. data {1, 3} gives 90 and 270; a
-            // zero sum divides by zero.
+            // Each share becomes degrees of a full circle, e.g. data {1, 3} gives 90 and 270.
             for (int i = 0; i < data.Length; i++)
                 segmentAngles[i] = data[i] / sum * 360;
             

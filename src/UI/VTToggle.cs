@@ -86,15 +86,18 @@ namespace Assets.Scripts.UI
             }
 
             slider.value = slider.value == ValueChecked ? ValueUnchecked : ValueChecked;
+            // The flip's own ValueChanged must not swallow the next click.
+            valueChanged = false;
         }
         public void SetChecked(bool isOn)
         {
             if (!Enabled)
                 return;
 
-            // Setting slider.value may also raise ValueChanged, which sets the flag that makes the
-            // next click be ignored.
+            // Setting slider.value may also raise ValueChanged; its flag is cleared, as no click
+            // caused it.
             slider.value = isOn ? ValueChecked : ValueUnchecked;
+            valueChanged = false;
             background.color = slider.value == ValueChecked ? ColorChecked : ColorUnchecked;
         }
 

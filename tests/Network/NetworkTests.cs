@@ -172,13 +172,17 @@ namespace Training.Tests.Network
 
             var game = new GameRun();
             game.Send("set_environment", new EnvironmentData());
-            game.Send("set_route", route);
-            game.Send("set_splits", new SetSplitsData { splits = new[]
+            Action race = () =>
             {
-                new SplitResult { name = "Split 1", distance = 8, results = new UserSplitResult[0] },
-                new SplitResult { name = "Finish", distance = 20, results = new UserSplitResult[0] },
-            } });
-            game.Send("add_rider", new AddRiderData { ID = RideTests.UserID, name = "Anna", weight = 70, bikeWeight = 9, ftp = 250 });
+                game.Send("set_route", route);
+                game.Send("set_splits", new SetSplitsData { splits = new[]
+                {
+                    new SplitResult { name = "Split 1", distance = 8, results = new UserSplitResult[0] },
+                    new SplitResult { name = "Finish", distance = 20, results = new UserSplitResult[0] },
+                } });
+                game.Send("add_rider", new AddRiderData { ID = RideTests.UserID, name = "Anna", weight = 70, bikeWeight = 9, ftp = 250 });
+            };
+            race();
             var controller = game.Scene.RouteTrainingController;
             Assert.True(game.RunUntil(() => game.Screen().Contains("Race starts in")));
             Assert.True(game.RunUntil(() => controller.Training.IsRunning, 5));
@@ -206,6 +210,17 @@ namespace Training.Tests.Network
             Assert.True(game.RunUntil(() => game.Screen().Contains("End Race"), 7));
             var screen = game.Screen();
             Assert.Equal(new[] { "1.", "Bob", "0:00:05.0", "2.", "Anna" }, screen.Skip(screen.LastIndexOf("End Race") + 1).Take(5));
+
+            // The next race, in which Anna sets off 2 s after the start, keeps her finish time of that race.
+            game.Input("unload_route {}");
+            route.onlineRaceId = 10;
+            route.onlineRaceStart = DateTime.UtcNow.AddSeconds(3).ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
+            race();
+            Assert.True(game.RunUntil(() => controller.Training.IsRunning && controller.OnlineRaceTime > 2, 8));
+            Assert.True(RideTests.Ride(game, 400, () => controller.MainRider.IsAtFinish, 10));
+            network = (OnlineRaceNetworkController)game.Scene.MessagingController.NetworkController;
+            Assert.True(game.RunUntil(() => network.GetSplitResults(1).Count == 1, 2));
+            Assert.InRange(network.GetSplitResults(1)[0].time, controller.OnlineRaceFinishTime - 0.1, controller.OnlineRaceFinishTime + 0.1);
         }
 
         [Fact]

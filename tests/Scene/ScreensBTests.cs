@@ -234,12 +234,21 @@ namespace Training.Tests.Scene
             Assert.False(Interactable(Menu + "menuButtons/trainingPagesButtons/statisticsButton"));
             Assert.False(Interactable(Menu + "menuButtons/trainingPagesButtons/videoButton"));
             Assert.True(Interactable(Menu + "menuButtons/utilityButtons/findRidersButton"));
+            // A menu button's icon and label sit side by side, 10 apart.
+            game.Frame();
+            var icon = GameObject.Find(Menu + "menuButtons/utilityButtons/settingsButton/Image").GetComponent<RectTransform>();
+            var label = GameObject.Find(Menu + "menuButtons/utilityButtons/settingsButton/Text").GetComponent<RectTransform>();
+            Assert.Equal(icon.anchoredPosition.x + icon.rect.width + 10, label.anchoredPosition.x);
 
             game.Input("click " + Menu + "menuButtons/utilityButtons/settingsButton");
             foreach (string toggle in new[] { "autoPause", "mapTerrain", "altitudeDetail", "warmup", "cooldown", "secondaryView", "autoloop", "videoSmooth" })
             {
                 game.Input($"click {Settings}{toggle}Toggle");
             }
+            // A click beside the toggle's slider flips it each time: twice is where it was.
+            var autoPause = GameObject.Find(Settings + "autoPauseToggle").GetComponent<VTToggle>();
+            autoPause.OnPointerClick(null);
+            autoPause.OnPointerClick(null);
             game.Input($"set {Settings}mapCameraDistanceSlider 200");
             game.Input($"set {Settings}mapCameraAngleSlider 30");
             game.Input($"set {Settings}simulatorPowerSlider 150.7");

@@ -224,6 +224,16 @@ namespace Training.Tests.Video
             Assert.Equal(new[] { "Anna", "Ben" }, riders.Select(r => r.nameGameObject.transform.Find("Text").GetComponent<UnityEngine.UI.Text>().text));
             Assert.Contains("Anna", game.Screen().Take(2));
             Assert.Contains("Ben", game.Screen().Take(2));
+
+            // A woman whose model has no hair at its last LOD, 30 m ahead, fades with distance.
+            UnityEngine.Object.Destroy(controller.femalePrefab.transform.Find("hair_lod3").gameObject);
+            game.Frame();
+            var cleo = Rider(44, "Cleo", 230);
+            cleo.sex = (int)Sex.Female;
+            game.Send("add_rider", cleo);
+            Func<float> alpha = () => controller.GetComponentsInChildren<RouteRiderController>().SingleOrDefault(r => r.Rider.Name == "Cleo")?
+                .transform.Find("shoes_lod0").GetComponent<MeshRenderer>().sharedMaterial.color.a ?? 1;
+            Assert.True(game.RunUntil(() => alpha() < 0.9f, 2));
         }
 
         [Fact]
@@ -252,6 +262,18 @@ namespace Training.Tests.Video
             Assert.Equal(new[] { "Marker15", "Marker30", "Marker45", "Finish" }, markers.Keys);
             Assert.True(shown("Marker15"));
             Assert.False(shown("Marker30"));
+            // A second split at frame 30, and all markers and split spheres share one material, as
+            // a scene's markers share their prefab's.
+            var split = UnityEngine.Object.Instantiate(markers["Finish"], markers["Finish"].transform.parent);
+            split.videoFrame = 30;
+            split.visibleFromFrame = 15;
+            split.transform.position = game.Scene.Route.GetCameraPosition(30);
+            var shared = new Material();
+            foreach (MeshRenderer renderer in markers.Values.Append(split).SelectMany(m => m.GetComponentsInChildren<MeshRenderer>()))
+            {
+                renderer.sharedMaterial = shared;
+            }
+            Func<RouteObject, float> sphere = s => s.transform.Find("SplitSphere").GetComponent<MeshRenderer>().sharedMaterial.color.a;
 
             // The start seeks to frame 28.6; markers 30 and 45 come into view, 15 is passed.
             game.Input("click UIContainer/startTrainingDialog/StartButton");
@@ -259,8 +281,10 @@ namespace Training.Tests.Video
             Assert.True(shown("Marker30"));
             Assert.True(shown("Marker45"));
             Assert.False(shown("Finish"));
-            // Marker 30 is near: it fades in fully; 45 is at the far end of its window.
-            Assert.True(game.RunUntil(() => markers["Marker30"].GetComponent<MeshRenderer>().sharedMaterial.color.a == 1, 2));
+            // Marker 30 is near: it fades in fully; 45 is at the far end of its window. The near
+            // split's sphere fades out as its marker shows, the far one's stays.
+            Assert.True(game.RunUntil(() => markers["Marker30"].GetComponent<MeshRenderer>().sharedMaterial.color.a == 1
+                && sphere(split) == 0 && sphere(markers["Finish"]) == 0.8f, 2));
             Assert.True(markers["Marker45"].GetComponent<MeshRenderer>().sharedMaterial.color.a < 0.5f);
         }
 

@@ -102,7 +102,8 @@ namespace Assets.Scripts.Trainings.Controllers
             get { return onlineRaceFinishTime; }
             set
             {
-                // float.MinValue marks the value as unset, so only the first finish time is kept.
+                // float.MinValue marks the value as unset, so only the first finish time is kept;
+                // Destroy unsets it for the next route.
                 if (onlineRaceFinishTime == float.MinValue)
                 {
                     onlineRaceFinishTime = value;
@@ -699,6 +700,7 @@ namespace Assets.Scripts.Trainings.Controllers
             Reset();
             route = null;
             Splits = null;
+            onlineRaceFinishTime = float.MinValue;
 
             GC.Collect();
             GC.WaitForPendingFinalizers();
@@ -1259,9 +1261,9 @@ namespace Assets.Scripts.Trainings.Controllers
         }
 
         /// <summary>
-        /// Seeks are dropped for 5 s after the last completed seek. Without this, repeated seeks
-        /// while the video decoder catches up would keep restarting playback. A negative span,
-        /// after a clock change, does not block.
+        /// Seeks are dropped for 5 s after the last seek started or completed. Without this,
+        /// repeated seeks while the video decoder catches up would keep restarting playback. A
+        /// negative span, after a clock change, does not block.
         /// </summary>
         public void SkipVideoToFrame(long frame)
         {
@@ -1274,12 +1276,14 @@ namespace Assets.Scripts.Trainings.Controllers
 
             // The frame is converted to seconds: frame 900 at 30 fps seeks to 30.0 s.
             videoPlayer.time = (double)frame / route.VideoFps;
+            lastSeekFinished = DateTime.UtcNow;
         }
 
         public void SkipVideoToDistance(float distance)
         {
+            // The route's frames are camera frames; the video runs frameOffset frames ahead.
             float frame = route.GetFrameForDistance(distance);
-            SkipVideoToFrame((int)frame);
+            SkipVideoToFrame((int)frame + route.frameOffset);
         }
 
         public override void StartRide()

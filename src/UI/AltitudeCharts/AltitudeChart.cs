@@ -256,14 +256,14 @@ namespace Assets.Scripts.UI.AltitudeCharts
                 .GetScale(settings.GlobalScale))
             {
                 Vector3 v = mainRiderInfo.DistanceWrapper.transform.position;
-                v.x = wrapperWidth * scale / 2 * UIUtils.GetScale(settings.GlobalScale);
+                v.x = wrapperWidth / 2 * UIUtils.GetScale(settings.GlobalScale);
                 mainRiderInfo.DistanceWrapper.transform.position = v;
             }
             else if (mainRiderInfo.ProgressIcon.transform.position.x > Screen.width -
                      wrapperWidth / 2 * UIUtils.GetScale(settings.GlobalScale))
             {
                 Vector3 v = mainRiderInfo.DistanceWrapper.transform.position;
-                v.x = Screen.width - (wrapperWidth * scale / 2 * UIUtils.GetScale(settings.GlobalScale));
+                v.x = Screen.width - (wrapperWidth / 2 * UIUtils.GetScale(settings.GlobalScale));
                 mainRiderInfo.DistanceWrapper.transform.position = v;
             }
             else

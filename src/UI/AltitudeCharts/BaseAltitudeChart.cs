@@ -77,8 +77,8 @@ namespace Assets.Scripts.UI.AltitudeCharts
             }
             else
             {
-                // With no riders the map is emptied but the pin objects stay on the canvas.
-                riderPins.Clear();
+                // With no riders every pin is hidden, to be reused when its rider returns.
+                CheckRemoveRiders(realRiders);
             }
         }
 

@@ -62,6 +62,7 @@ namespace Assets.Scripts.UI.Menu
             cameraDistanceDropdown.Hide();
             qualityDropDown.Hide();
             mapTypeDropdown.Hide();
+            globalScalingDropdown.Hide();
         }
 
         private void Update()

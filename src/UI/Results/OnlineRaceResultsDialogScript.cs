@@ -62,13 +62,14 @@ namespace Assets.Scripts.UI.Results
 
         private void SplitDataChanged(int splitIndex, List<UserSplitResult> results)
         {
-            if (splitIndex != trainingController.Splits.Length - 1)
+            // Before AddResults has set mainRiderResult, the finish results are left for
+            // AddResults to read from the network controller.
+            if (splitIndex != trainingController.Splits.Length - 1 || mainRiderResult == null)
             {
                 return;
             }
 
-            // Keeps the main rider in the list if the network update does not contain them;
-            // mainRiderResult must be set first, by AddResults.
+            // Keeps the main rider in the list if the network update does not contain them.
             if (!results.Any(r => r.userId == mainRiderResult.userId))
             {
                 results.Add(mainRiderResult);

@@ -113,10 +113,14 @@ namespace Assets.Scripts.UI.Splits
                     Destroy(resultsGrid.transform.GetChild(i).gameObject);
             }
 
-            // A list of only the leader shows no rows, but rows past the first were already
-            // destroyed above.
+            // A list of only the leader shows no rows: rows past the first were destroyed above,
+            // and the first goes here.
             if (resultsToDisplay.Count == 1)
+            {
+                if (resultsCount > 0)
+                    Destroy(resultsGrid.transform.GetChild(0).gameObject);
                 return;
+            }
 
             for (var i = 0; i < resultsToDisplay.Count; i++)
             {
