@@ -15,7 +15,7 @@ public class RouteObject : MonoBehaviour
 
     private Renderer[] renderers;
     protected Route route; // route containing this object
-    protected float lastAplha;
+    protected float lastAlpha;
 
     void Start()
     {
@@ -87,14 +87,14 @@ public class RouteObject : MonoBehaviour
 
             // Alpha moves at most Time.deltaTime per frame, so a full fade takes at least one
             // second.
-            if ( Math.Abs(alpha-lastAplha) > Time.deltaTime)
+            if ( Math.Abs(alpha-lastAlpha) > Time.deltaTime)
             {
-                if (alpha > lastAplha)
-                    alpha = lastAplha + Time.deltaTime;
+                if (alpha > lastAlpha)
+                    alpha = lastAlpha + Time.deltaTime;
                 else
-                    alpha = lastAplha - Time.deltaTime;
+                    alpha = lastAlpha - Time.deltaTime;
             }
-            lastAplha = alpha;
+            lastAlpha = alpha;
 
             foreach (Renderer r in renderers)
             {
@@ -107,7 +107,7 @@ public class RouteObject : MonoBehaviour
         else
         {
             // Starting from 0 makes the next activation fade in.
-            lastAplha = 0;
+            lastAlpha = 0;
         }
     }
 

@@ -10,7 +10,7 @@ public class RouteObjectsController : MonoBehaviour
     /// <summary>
     /// Reference to all the objects
     /// </summary>
-    RouteObject[] objectstoCheck;
+    RouteObject[] objectsToCheck;
 
     RouteTrainingController trainingController;
 
@@ -20,12 +20,12 @@ public class RouteObjectsController : MonoBehaviour
     public void Start()
     {
         // Children are collected once, so markers added later are never checked.
-        objectstoCheck = GetComponentsInChildren<RouteObject>();
+        objectsToCheck = GetComponentsInChildren<RouteObject>();
 
         trainingController = FindObjectOfType<RouteTrainingController>();
     }
 
-    private DateTime lastcheck = DateTime.MinValue;
+    private DateTime lastCheck = DateTime.MinValue;
 
     /// <summary>
     /// Hides points outside the upcoming video frames or too far from the camera
@@ -37,7 +37,7 @@ public class RouteObjectsController : MonoBehaviour
             return;
         }
 
-        var delta_last_check = DateTime.UtcNow.Subtract(lastcheck).TotalSeconds;
+        var delta_last_check = DateTime.UtcNow.Subtract(lastCheck).TotalSeconds;
         
         // A negative delta (clock set back) falls through and runs the check, so a clock change
         // can't stall updates for long.
@@ -46,8 +46,8 @@ public class RouteObjectsController : MonoBehaviour
             return;
 
         }
-        lastcheck = DateTime.UtcNow;
-        foreach (var obj in objectstoCheck)
+        lastCheck = DateTime.UtcNow;
+        foreach (var obj in objectsToCheck)
         {
             // Only frames from the current one up to 5000 ahead count as upcoming; markers for
             // frames already passed are hidden.

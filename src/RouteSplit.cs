@@ -46,7 +46,7 @@ public class RouteSplit : RouteObject
 
         // The base object's alpha is subtracted: 0.8 minus 0.3 gives 0.5, so the split fades as
         // the object appears.
-        opacity = Math.Max(0, opacity - lastAplha);
+        opacity = Math.Max(0, opacity - lastAlpha);
 
         if (Math.Abs(opacity - lastTitleAlpha) > Time.deltaTime)
         {
@@ -68,8 +68,8 @@ public class RouteSplit : RouteObject
         }
 
 
-        var tempColor1 = sphere.material.color;
-        tempColor1.a = opacity;
-        sphere.material.color = tempColor1;
+        var sphereColor = sphere.material.color;
+        sphereColor.a = opacity;
+        sphere.material.color = sphereColor;
     }
 }

@@ -103,9 +103,9 @@ namespace Assets.Scripts.Riders
             // Speed may change by at most 1 m/s per second, e.g. from 5 m/s with a 0.2 s step it
             // stays within 4.8 to 5.2.
             Speed = Mathf.Clamp(calculatedSpeed, Speed - speedDelta, Speed + speedDelta);
-            if (Speed > 20f)
+            if (Speed > RouteRealRider.MaxSpeed)
             {
-                Speed = 20f;
+                Speed = RouteRealRider.MaxSpeed;
             }
             // power is at least 100 here, so this stop branch does not take effect.
             if (Speed < 1f && slope <= 0 && power == 0)
@@ -119,9 +119,7 @@ namespace Assets.Scripts.Riders
             Distance += distanceInMeters;
             RouteDistance += distanceInMeters;
             RouteDistance = Math.Min(RouteDistance, Route.Length);
-            float climb = Route.GetClimbBetween(oldRouteDistance, RouteDistance);
-
-            Climb += climb;
+            Climb += Route.GetClimbBetween(oldRouteDistance, RouteDistance);
         }
     }
 }

@@ -46,15 +46,15 @@ namespace Assets.Scripts.Riders
         {
             get
             {
-                var if_ = IntesityFactor;
-                if (double.IsNaN(if_))
+                var intensityFactor = IntensityFactor;
+                if (double.IsNaN(intensityFactor))
                     return double.NaN;
                 // The hours of running time are multiplied by 100 * IF^2; for example, one hour at
                 // IF 0.9 gives 81.
-                return Training.RunningTime / 3600.0 * 100.0 * if_ * if_;
+                return Training.RunningTime / 3600.0 * 100.0 * intensityFactor * intensityFactor;
             }
         }
-        public double IntesityFactor
+        public double IntensityFactor
         {
             get
             {
@@ -196,11 +196,11 @@ namespace Assets.Scripts.Riders
                 // The window is measured in elapsed time, so paused spans inside it do not shorten
                 // the 30 s.
                 var start = Training.Timer.TotalAtElapsed(elapsedTime - NormalizedPowerWindow);
-                var averagePow4 = GetAverageValue(SampleType.Power, start, total);
-                if (double.IsNaN(averagePow4)) {
+                var averagePower = GetAverageValue(SampleType.Power, start, total);
+                if (double.IsNaN(averagePower)) {
                     return;
                 }
-                var normalizedPow4 = Math.Pow(averagePow4, 4);
+                var normalizedPow4 = Math.Pow(averagePower, 4);
                 // This recursive call has a different type, so it never enters this Power branch
                 // again.
                 AddSample(new Sample(SampleType.NormalizedPower, normalizedPow4, sample.timestamp));
@@ -221,11 +221,11 @@ namespace Assets.Scripts.Riders
                     var speed = GetCurrentValue(SampleType.Speed, out speedValid);
                     // While the training runs, a rider with zero power who is still above 3 km/h
                     // (about 0.83 m/s) counts as pedaling.
-                    if (speedValid && speed > (float)AutoPauseSpeedKmph / 3.6f)
+                    if (speedValid && speed > AutoPauseSpeedKmph / 3.6f)
                         pedaling = true;
                 }
             }
-            // A null change means the pedaling state has not flipped, so nothing is raised.
+            // A null change means no auto pause, resume or stop is due, so nothing is raised.
             var change = pedaling ? pedalingChecker.CheckPedaling(DateTime.Now) : pedalingChecker.CheckNotPedaling(Training.TotalTime);
             if (change == null) return;
 			OnPedalingChanged?.Invoke(change);
@@ -240,16 +240,16 @@ namespace Assets.Scripts.Riders
             }
             else
             {
-                var splines = GetSamples(sampleType);
-                if (splines != null && splines.Count > 0) {
+                var spline = GetSamples(sampleType);
+                if (spline != null && spline.Count > 0) {
                     double totalTimeNow = Training.TotalTime;
-                    double totalTimeLast = splines.LastX;
+                    double totalTimeLast = spline.LastX;
                     double interval = totalTimeNow - totalTimeLast;
                     double validInterval = ActivitySamples.GetCurrentSampleValidInterval(sampleType);
                     // The latest value is always returned, but it is flagged as invalid once it is
                     // older than the per-type valid interval.
                     valid = interval < validInterval;
-                    return splines.LastY;
+                    return spline.LastY;
                 }
                 else
                 {
@@ -259,7 +259,8 @@ namespace Assets.Scripts.Riders
             }
         }
 
-        /// <returns> totalTime1/2: TOTAL Training Timer total. </returns>
+        /// <param name="total1">A total time of the training timer.</param>
+        /// <param name="total2">A later total time of the training timer.</param>
         public double GetAverageValue(SampleType sampleType, double total1, double total2)
         {
             double interval;
@@ -546,8 +547,7 @@ namespace Assets.Scripts.Riders
             Dictionary<SampleType, SamplesStatistics> dict = new Dictionary<SampleType, SamplesStatistics>();
             
             foreach (var sampleType in allSamples.Keys) {
-                var samples = GetLapSamplesStatistics(sampleType, lap);
-                dict.Add(sampleType, samples);
+                dict.Add(sampleType, GetLapSamplesStatistics(sampleType, lap));
             }
 
             return dict;

@@ -87,7 +87,7 @@ namespace Assets.Scripts.Riders
             Weight = (float)data.weight;
             Age = (float)data.age;
             // The sex value is cast straight to the enum, so 0 means Male and 1 means Female.
-            Sex = (Sex)(int)data.sex;
+            Sex = (Sex)data.sex;
             BikeWeight = (float)data.bikeWeight;
             FTP = (float)data.ftp;
             PowerZones = data.powerZones;
@@ -112,23 +112,23 @@ namespace Assets.Scripts.Riders
 
         public virtual void Update()
         {
-            var totalTimeNow = Training.RunningTime;
+            var runningTimeNow = Training.RunningTime;
             if (lastUpdateRunningTime == -1) {
-                lastUpdateRunningTime = totalTimeNow;
+                lastUpdateRunningTime = runningTimeNow;
             }
             // Delta of running time, so it stays zero while the training is paused.
-            deltaUpdateRunningTime = totalTimeNow - lastUpdateRunningTime;
-            lastUpdateRunningTime = totalTimeNow;
+            deltaUpdateRunningTime = runningTimeNow - lastUpdateRunningTime;
+            lastUpdateRunningTime = runningTimeNow;
         }
 
         public virtual void LateUpdate()
         {
-            var totalTimeNow = Training.RunningTime;
+            var runningTimeNow = Training.RunningTime;
             if (lastLateUpdateRunningTime == -1) {
-                lastLateUpdateRunningTime = totalTimeNow;
+                lastLateUpdateRunningTime = runningTimeNow;
             }
-            deltaLateUpdateRunningTime = totalTimeNow - lastLateUpdateRunningTime;
-            lastLateUpdateRunningTime = totalTimeNow;
+            deltaLateUpdateRunningTime = runningTimeNow - lastLateUpdateRunningTime;
+            lastLateUpdateRunningTime = runningTimeNow;
         }
 
         public virtual void OnTrainingStateChanged(){}

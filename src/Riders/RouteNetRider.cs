@@ -20,7 +20,7 @@ namespace Assets.Scripts.Riders
         private int power;
         private byte cadence = Byte.MaxValue;
         private byte heartRate = Byte.MaxValue;
-        private float distanceSpeedCorection;
+        private float distanceSpeedCorrection;
 
         public RouteNetRider(int userID) : base(userID)
         {
@@ -44,7 +44,7 @@ namespace Assets.Scripts.Riders
             base.Update();
             // The speed plus the correction that closes the gap to the last network position over
             // about one second.
-            var dist = Speed + distanceSpeedCorection;
+            var extrapolatedSpeed = Speed + distanceSpeedCorrection;
             var age = LastUpdateAge;
             const float decayAge = 5f;
             var decayFactor = 1f;
@@ -55,10 +55,10 @@ namespace Assets.Scripts.Riders
                 // for example, at 7.5 s it runs at half speed.
                 decayFactor = Mathf.Max((extrapolateAge - age) / decayAge, 0);
             }
-            dist = decayFactor * dist;
+            extrapolatedSpeed = decayFactor * extrapolatedSpeed;
             var delta = Mathf.Max(0, (float)DateTime.UtcNow.Subtract(lastUpdate).TotalSeconds);
             lastUpdate = DateTime.UtcNow;
-            var extrapolatedMoveDist = dist * delta;
+            var extrapolatedMoveDist = extrapolatedSpeed * delta;
             Distance += extrapolatedMoveDist;
         }
 
@@ -107,11 +107,11 @@ namespace Assets.Scripts.Riders
             {
                 // Too large deviation, just update
                 Distance = data.Distance;
-                distanceSpeedCorection = 0;
+                distanceSpeedCorrection = 0;
             }
             else
             {
-                distanceSpeedCorection = data.Distance - Distance;
+                distanceSpeedCorrection = data.Distance - Distance;
             }
 
             power = (int)data.Power;
@@ -140,18 +140,17 @@ namespace Assets.Scripts.Riders
                 data.CadenceInner = 0;
             }
 
-            var extrapolatedMillis = data.Time * 0.001f;
-            var adjustedDistance = data.Distance + extrapolatedMillis * data.Speed;
-            data.Distance = adjustedDistance;
+            var extrapolatedSeconds = data.Time * 0.001f;
+            data.Distance += extrapolatedSeconds * data.Speed;
             if (Math.Abs(data.Distance - Distance) > 20.0f)
             {
                 // Too large deviation, just update
                 Distance = data.Distance;
-                distanceSpeedCorection = 0;
+                distanceSpeedCorrection = 0;
             }
             else
             {
-                distanceSpeedCorection = data.Distance - Distance;
+                distanceSpeedCorrection = data.Distance - Distance;
             }
 
             power = (int)data.Power;

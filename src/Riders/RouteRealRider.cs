@@ -81,17 +81,17 @@ namespace Assets.Scripts.Riders
                 slope = slope * RealityLevel * 0.01f;
             }
 
-            var mySpeed = (float)RiderMath.Speed(power, slope, Weight + BikeWeight);
+            var calculatedSpeed = (float)RiderMath.Speed(power, slope, Weight + BikeWeight);
 
             var maxSpeedChange = (float)deltaUpdateRunningTime * MaxSpeedChange;
             // Acceleration is limited to 1 m/s² of running time, so speed stays put while paused.
-            Speed = Mathf.Clamp(mySpeed, Speed - maxSpeedChange, Speed + maxSpeedChange);
+            Speed = Mathf.Clamp(calculatedSpeed, Speed - maxSpeedChange, Speed + maxSpeedChange);
 
             // Cap the speed
             if (Speed > MaxSpeed) Speed = MaxSpeed;
 
             // Minimum speed
-            if (Speed < MaxSpeedChange && slope <= 0 && power == 0) {
+            if (Speed < 1f && slope <= 0 && power == 0) {
                 Speed = 0;
             }
 
@@ -107,8 +107,7 @@ namespace Assets.Scripts.Riders
                 FinishTimeUtc = UtcTimeSource.Now;
             }
 
-            var climb = Route.GetClimbBetween(previousRouteDistance, RouteDistance);
-            Climb += climb;
+            Climb += Route.GetClimbBetween(previousRouteDistance, RouteDistance);
         }
     }
 }

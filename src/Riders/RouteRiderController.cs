@@ -55,7 +55,7 @@ namespace Assets.Scripts.Riders
 
         private Animator riderAnimator;
         private Transform bikeTransform;
-        private bool winTrigged = false;
+        private bool winTriggered = false;
         private bool alphaShaders = false;
 
         public Transform wheel_front, wheel_rear;
@@ -172,13 +172,13 @@ namespace Assets.Scripts.Riders
 
         }
 
-        void SetMaterialAplha(Renderer[] renderers, float alpha)
+        void SetMaterialAlpha(Renderer[] renderers, float alpha)
         {
             for (int q = 0; q < renderers.Length; q++)
             {
-                Color cc = renderers[q].material.color;
-                cc.a = alpha;
-                renderers[q].material.color = cc;
+                Color color = renderers[q].material.color;
+                color.a = alpha;
+                renderers[q].material.color = color;
             }
         }
 
@@ -204,8 +204,8 @@ namespace Assets.Scripts.Riders
             }
 
             float alpha2 = 1.0f;
-            // Example: at riderDistance 95, alpha2 = (100 - 95) / 10 = 0.5; past 100 the value
-            // goes negative, though the model is usually disabled by then.
+            // Example: at riderDistance 95, alpha2 = (100 - 95) / 10 = 0.5; past 100 the Lerp is
+            // clamped to 0, though the model is usually disabled by then.
             if (ModelRenderingDistance - riderDistance < 10)
             {
                 alpha2 = Mathf.Lerp(0, 1, (ModelRenderingDistance - riderDistance) / 10.0f);
@@ -215,19 +215,19 @@ namespace Assets.Scripts.Riders
 
             // More than 60 frames ahead of the camera, alpha changes by at most Time.deltaTime per
             // frame, so a full fade takes about one second instead of popping.
-            if (diffFrame > 60 && Math.Abs(lastRiderAplha - alpha) > Time.deltaTime)
+            if (diffFrame > 60 && Math.Abs(lastRiderAlpha - alpha) > Time.deltaTime)
             {
-                if (alpha > lastRiderAplha)
+                if (alpha > lastRiderAlpha)
                 {
-                    alpha = lastRiderAplha + Time.deltaTime;
+                    alpha = lastRiderAlpha + Time.deltaTime;
                 }
                 else
                 {
-                    alpha = lastRiderAplha - Time.deltaTime;
+                    alpha = lastRiderAlpha - Time.deltaTime;
                 }
             }
 
-            lastRiderAplha = alpha;
+            lastRiderAlpha = alpha;
 
             // Material sets are only swapped when crossing alpha = 1, between opaque and alpha
             // variants, so each frame does not allocate new material arrays.
@@ -285,13 +285,13 @@ namespace Assets.Scripts.Riders
                     foreach (Renderer r in this.bodyRenderers)
                         r.material.SetFloat("_Opacity", alpha);
 
-                    SetMaterialAplha(this.hairRenderers, alpha);
+                    SetMaterialAlpha(this.hairRenderers, alpha);
                 }
 
-                SetMaterialAplha(this.shoesRenderers, alpha);
-                SetMaterialAplha(this.bikeRenderers, alpha);
-                SetMaterialAplha(this.helmRenderers, alpha);
-                SetMaterialAplha(this.glassesRenderers, alpha);
+                SetMaterialAlpha(this.shoesRenderers, alpha);
+                SetMaterialAlpha(this.bikeRenderers, alpha);
+                SetMaterialAlpha(this.helmRenderers, alpha);
+                SetMaterialAlpha(this.glassesRenderers, alpha);
             }
 
             // Must run after the swap check above so the next frame compares against the set that
@@ -349,9 +349,9 @@ namespace Assets.Scripts.Riders
 
             var frame = this.Rider.Route.GetFrameForDistance(this.Rider.RouteDistance);
             // The second frame, 5 distance units ahead, sets the facing direction along the route.
-            var frame2 = this.Rider.Route.GetFrameForDistance(this.Rider.RouteDistance + 5);
+            var rotationFrame = this.Rider.Route.GetFrameForDistance(this.Rider.RouteDistance + 5);
 
-            this.UpdateRiderTransform(frame, frame2);
+            this.UpdateRiderTransform(frame, rotationFrame);
 
             float rider_distance = (Camera.main.transform.position - this.transform.position).magnitude / this.Rider.Route.scale;
 
@@ -372,7 +372,7 @@ namespace Assets.Scripts.Riders
                 }
             }
 
-            // Hidden riders skip SetupTransparency, so lastRiderAplha keeps its old value until
+            // Hidden riders skip SetupTransparency, so lastRiderAlpha keeps its old value until
             // they show again.
             float alpha = 0;
 
@@ -392,18 +392,18 @@ namespace Assets.Scripts.Riders
             if (!valid)
                 power = 0;
 
-            float power_on_model_max_visiblity = 0;
+            float powerPercentOfFtp = 0;
             // Power as a percentage of FTP, for example 250 W at 200 FTP gives 125; it stays 0
             // when FTP is 0 to avoid dividing by zero.
             if (Rider.FTP != 0)
-                power_on_model_max_visiblity = power / Rider.FTP * ModelRenderingDistance;
+                powerPercentOfFtp = power / Rider.FTP * 100;
 
 
 
             if (Rider.IsAtFinish)
             {
 
-                if (!this.winTrigged)
+                if (!this.winTriggered)
                 {
 
                     // Only the first real rider to arrive plays the win animation: the trigger
@@ -416,8 +416,7 @@ namespace Assets.Scripts.Riders
                     finishedTime = DateTime.UtcNow;
                 }
 
-                TimeSpan diff = DateTime.UtcNow.Subtract(finishedTime);
-                double seconds = diff.TotalSeconds;
+                double seconds = DateTime.UtcNow.Subtract(finishedTime).TotalSeconds;
                 // After the finish, speed and cadence ease to zero over 3 seconds, and the model
                 // keeps rolling forward at video frame rate past the finish line.
                 float t = (float)(seconds) / 3.0f;
@@ -428,17 +427,17 @@ namespace Assets.Scripts.Riders
 
 
                 frame = frame + (float)seconds * trainingController.Route.VideoFps;
-                frame2 = frame + 10f;
+                rotationFrame = frame + 10f;
 
-                UpdateRiderTransform(frame, frame2);
+                UpdateRiderTransform(frame, rotationFrame);
 
-                this.winTrigged = true;
+                this.winTriggered = true;
             }
             else
             {
-                if (this.winTrigged)
+                if (this.winTriggered)
                 {
-                    this.winTrigged = false;
+                    this.winTriggered = false;
                 }
 
                 if (this.IsPaused)
@@ -468,9 +467,9 @@ namespace Assets.Scripts.Riders
                     // angle bounded.
                     this.wheelAngle -= Time.deltaTime * this.Rider.Speed / 3.0f * 360.0f;
                     this.wheelAngle %= 360;
-                    var qur = Quaternion.Euler(this.wheelAngle, 0.0f, 90.0f);
-                    this.wheel_front.localRotation = qur;
-                    this.wheel_rear.localRotation = qur;
+                    var wheelRotation = Quaternion.Euler(this.wheelAngle, 0.0f, 90.0f);
+                    this.wheel_front.localRotation = wheelRotation;
+                    this.wheel_rear.localRotation = wheelRotation;
 
                     this.riderAnimator.SetFloat("speed", Rider.Speed);
                     this.riderAnimator.SetFloat("cadence", Math.Max(50.0f, cadence));
@@ -496,49 +495,46 @@ namespace Assets.Scripts.Riders
                     if ((DateTime.UtcNow.Subtract(last_anim_change).TotalSeconds) > 2)
                     {
 
-                        int difficulity_lvl = 1;
-                        int hand_lvl = 0;
+                        int handMode = 1;
+                        int difficultyLevel = 0;
 
 
 
-                        // Uphill (slope above 5) the hand change triggers at lower relative power
-                        // than on flat ground: 100% versus 120% or 150%.
+                        // Uphill (slope above 5) the difficulty level rises at lower relative
+                        // power than on flat ground: 100% versus 120% or 150%.
                         if (this.Rider.Route.GetSlope(Rider.RouteDistance) > 5.0f)
                         {
-                            if (power_on_model_max_visiblity > ModelRenderingDistance && cadence < 80)
-                                hand_lvl = 2;
-                            else if (power_on_model_max_visiblity > 120)
-                                hand_lvl = 2;
-                            else if (power_on_model_max_visiblity > ModelRenderingDistance)
-                                hand_lvl = 1;
+                            if (powerPercentOfFtp > 100 && cadence < 80)
+                                difficultyLevel = 2;
+                            else if (powerPercentOfFtp > 120)
+                                difficultyLevel = 2;
+                            else if (powerPercentOfFtp > 100)
+                                difficultyLevel = 1;
 
                         }
                         else
                         {
 
-                            if (power_on_model_max_visiblity > 120 && cadence < 80)
-                                hand_lvl = 2;
-                            else if (power_on_model_max_visiblity > 150)
-                                hand_lvl = 2;
-                            else if (power_on_model_max_visiblity > ModelRenderingDistance)
-                                hand_lvl = 1;
+                            if (powerPercentOfFtp > 120 && cadence < 80)
+                                difficultyLevel = 2;
+                            else if (powerPercentOfFtp > 150)
+                                difficultyLevel = 2;
+                            else if (powerPercentOfFtp > 100)
+                                difficultyLevel = 1;
                         }
 
-                        // During a lane change, hand level 2 is forced.
+                        // During a lane change, difficulty level 2 is forced.
                         if (LaneChangeVector > 0.1f)
                         {
-                            hand_lvl = 2;
+                            difficultyLevel = 2;
                         }
 
-                        // hand_lvl is written to "difficulity_mode" and difficulity_lvl to
-                        // "hand_mode"; the last_* fields follow the same crossed pairing, so
-                        // changing one side alone would resend every frame.
-                        if (difficulity_lvl != last_anim_mode || hand_lvl != last_anim_diff)
+                        if (handMode != last_anim_mode || difficultyLevel != last_anim_diff)
                         {
-                            last_anim_diff = hand_lvl;
-                            last_anim_mode = difficulity_lvl;
-                            this.riderAnimator.SetInteger("difficulity_mode", hand_lvl);
-                            this.riderAnimator.SetInteger("hand_mode", difficulity_lvl);
+                            last_anim_diff = difficultyLevel;
+                            last_anim_mode = handMode;
+                            this.riderAnimator.SetInteger("difficulity_mode", difficultyLevel);
+                            this.riderAnimator.SetInteger("hand_mode", handMode);
                             this.riderAnimator.SetTrigger("padalling_changed");
                             last_anim_change = DateTime.UtcNow;
                         }
@@ -592,7 +588,7 @@ namespace Assets.Scripts.Riders
                     {
                         avatarImageTransform.gameObject.SetActive(false);
                     }
-                }, 1));
+                }, (int)Network.DownloadManager.AvatarSize.Small));
             }
 
             if (ftpGameObject == null && ftpPrefab != null)
@@ -606,8 +602,7 @@ namespace Assets.Scripts.Riders
                 ftpValue = ftpValueTransform.GetComponent<Text>();
                 ftpValueOutline = ftpValueTransform.GetComponent<Outline>();
 
-                var ftpProgressTransform = ftpGameObject.transform.Find("FtpProgressBackground").Find("FtpProgress");
-                ftpProgress = ftpProgressTransform.GetComponent<Image>();
+                ftpProgress = ftpGameObject.transform.Find("FtpProgressBackground").Find("FtpProgress").GetComponent<Image>();
             }
 
             float baseScale = 0.00375f * this.Rider.Route.scale * titleScale;
@@ -675,8 +670,8 @@ namespace Assets.Scripts.Riders
             var showFtp = powerValid &&
                 Rider.FTP > 0 && distance < RouteRiderController.FtpVisibleDistance && visibilityAlpha >= 1;
 
-            float size = 1.9f * this.Rider.Route.scale;
-            float titleBaseHeight = size * 0.18f * titleScale * visibility;   // title max height = 0.18f * 1.15f
+            float riderHeight = 1.9f * this.Rider.Route.scale;
+            float titleBaseHeight = riderHeight * 0.18f * titleScale * visibility;   // title max height = 0.18f * 1.15f
             float ftpBaseHeight = titleBaseHeight * 0.44117647f;              // ftp max height = 0.08f * 1.15f  => we have canvas created with width=512 and 
                                                                               //                                   we want width of ftp = 64 and ftp_height/title_height = 22.222 / 50.448
 
@@ -693,10 +688,10 @@ namespace Assets.Scripts.Riders
 
             // Beyond the model range (lodScale 0) the tag drops from above the head to about the
             // rider's origin, because no model is drawn there.
-            float height = Mathf.Lerp(0.5f * titleBaseHeight, size + 0.5f * titleBaseHeight, lodScale);
+            float height = Mathf.Lerp(0.5f * titleBaseHeight, riderHeight + 0.5f * titleBaseHeight, lodScale);
             if (showFtp) height += ftpBaseHeight;
 
-            float ftpHeight = Mathf.Lerp(0.3f * ftpBaseHeight, size + 0.3f * ftpBaseHeight, lodScale);
+            float ftpHeight = Mathf.Lerp(0.3f * ftpBaseHeight, riderHeight + 0.3f * ftpBaseHeight, lodScale);
 
 
             if (nameGameObject != null)
@@ -708,10 +703,10 @@ namespace Assets.Scripts.Riders
                 {
                     var rectTransform = nameGameObject.GetComponent<RectTransform>();
                     var distanceToFillFromLeft = 18.0f; // distance in .png from left to fill from .png(42x256)
-                    var camereDistanceFactor = distanceToFillFromLeft / rectTransform.GetWidth();
+                    var fillEdgePivotX = distanceToFillFromLeft / rectTransform.GetWidth();
                     // Far away the pivot moves to the fill edge of the background image, so the
                     // tag anchors on the rider's position instead of its centre.
-                    rectTransform.pivot = new Vector2(Mathf.Lerp(camereDistanceFactor, 0.5f, lodScale), 0.5f);
+                    rectTransform.pivot = new Vector2(Mathf.Lerp(fillEdgePivotX, 0.5f, lodScale), 0.5f);
                     // Recolouring all child graphics is skipped when alpha has not changed; the
                     // root background keeps half the alpha on black.
                     if (lastTitleAlpha != visibilityAlpha)
@@ -757,7 +752,7 @@ namespace Assets.Scripts.Riders
                     // sampled from the bar's own sprite at that point.
                     var ratio = Mathf.InverseLerp(0.5f * Rider.FTP, 1.5f * Rider.FTP, power);
                     ratio = Mathf.Clamp(ratio, 0, 1);
-                    var ftpValue = ModelRenderingDistance * (power / Rider.FTP);
+                    var ftpPercent = 100 * (power / Rider.FTP);
 
 
 
@@ -765,16 +760,16 @@ namespace Assets.Scripts.Riders
                     ftpLabel.color = color;
                     ftpProgress.fillAmount = ratio;
                     this.ftpValue.color = color;
-                    this.ftpValue.text = Mathf.Round(ftpValue).ToString();
+                    this.ftpValue.text = Mathf.Round(ftpPercent).ToString();
 
                     // Above 80% of the bar the outline turns white instead of black; it is only
                     // rewritten when it changes.
                     int outlineColor = ratio < 0.8 ? 0 : 1;
                     if (ftpValueOutline.effectColor.r != outlineColor)
                     {
-                        Color cc = new Color(outlineColor, outlineColor, outlineColor);
-                        ftpValueOutline.effectColor = cc;
-                        ftpLabelOutline.effectColor = cc;
+                        Color outline = new Color(outlineColor, outlineColor, outlineColor);
+                        ftpValueOutline.effectColor = outline;
+                        ftpLabelOutline.effectColor = outline;
                     }
                 }
             }
@@ -795,7 +790,7 @@ namespace Assets.Scripts.Riders
         public float LaneCamera { get; set; }
 
         float lastTitleAlpha;
-        float lastRiderAplha = 1.0f;
+        float lastRiderAlpha = 1.0f;
 
         /// <summary>
         /// Returns 0 to 1, where higher means closer. Riders more than 30 apart give 0. Reach
@@ -806,7 +801,7 @@ namespace Assets.Scripts.Riders
         {
             float distance = Mathf.Abs(this.Rider.RouteDistance - other.Rider.RouteDistance);
 
-            if (distance > FtpVisibleDistance)
+            if (distance > 30)
                 return 0;
             distance = Mathf.Max(distance - 1.0f, 0);
 

@@ -11,7 +11,7 @@ namespace Assets.Scripts.Riders
     /// </summary>
     public class VirtualRider : Rider, IRouteRider
     {
-        public VirtualRider(int ID) : base(ID)
+        public VirtualRider(int userID) : base(userID)
         {
 
         }

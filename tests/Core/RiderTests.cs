@@ -105,7 +105,7 @@ namespace Training.Tests.Core
             Assert.Equal(100, min);
             Assert.Equal(300, max);
             Assert.Equal(300, rider.NormalizedPower, 6);
-            Assert.Equal(1.5, rider.IntesityFactor, 6);
+            Assert.Equal(1.5, rider.IntensityFactor, 6);
 
             while (training.RunningTime < 2.05)
             {

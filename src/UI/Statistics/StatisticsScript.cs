@@ -297,7 +297,7 @@ namespace Assets.Scripts.UI.Statistics
                 view.TSS.text = NotAvailable;
             }
 
-            double fi = mainRider.IntesityFactor;
+            double fi = mainRider.IntensityFactor;
             if (!Double.IsNaN(fi))
             {
                 view.IF.text = fi.ToString("0.00");
