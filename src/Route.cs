@@ -422,7 +422,7 @@ public class Route : MonoBehaviourWithLog
         if (cameraProjectionParameters.alpha != 0)
         {
             float aspectFocal = (cameraProjectionParameters.cx / cameraProjectionParameters.cy);
-            float aspectReal = (float)Screen.width / (float)Screen.height;
+            float aspectReal = (float)Screen.width / Screen.height;
             float cx = cameraProjectionParameters.cx;
             float cy = cameraProjectionParameters.cy;
             // Fit widens the smaller side to the screen aspect, so the whole image shows. With cx
@@ -490,13 +490,13 @@ public class Route : MonoBehaviourWithLog
             }
 
             // Distance over time; using real time of video
-            float routeDiference = videoDistances[index] - videoDistances[index - 1];
+            float routeDifference = videoDistances[index] - videoDistances[index - 1];
             float videoTimeDifference = videoFrames[index] - videoFrames[index - 1];
             if (videoTimeDifference == 0)
                 return 0;
 
             // A step of 100 over 150 frames at 30 fps gives 100 × 30 / 150 = 20.
-            return routeDiference * (VideoFps / videoTimeDifference);
+            return routeDifference * (VideoFps / videoTimeDifference);
         }
 
 
@@ -679,9 +679,9 @@ public class Route : MonoBehaviourWithLog
             }
             else
             {
-                bearing1 = (float)GeoMath.ToBearing360((double)bearing1);
-                bearing2 = (float)GeoMath.ToBearing360((double)bearing2);
-                return (float)GeoMath.FromBearing360((double)VTMath.Lerp(d1, bearing1, d3, bearing2, distance));
+                bearing1 = (float)GeoMath.ToBearing360(bearing1);
+                bearing2 = (float)GeoMath.ToBearing360(bearing2);
+                return (float)GeoMath.FromBearing360(VTMath.Lerp(d1, bearing1, d3, bearing2, distance));
             }
         }
     }
@@ -1005,7 +1005,7 @@ public class Route : MonoBehaviourWithLog
             // length gives ratio 0.
             for (int j = lastVideoIndex; j < nextVideoIndex; j++)
             {
-                frameDistances[j] *= (float)VTMath.Lerp(lastVideoIndex, lastVideoRatio, nextVideoIndex, videoRatio, j);
+                frameDistances[j] *= VTMath.Lerp(lastVideoIndex, lastVideoRatio, nextVideoIndex, videoRatio, j);
             }
             lastVideoIndex = nextVideoIndex;
             lastVideoRatio = videoRatio;

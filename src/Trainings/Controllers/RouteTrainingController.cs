@@ -69,7 +69,7 @@ namespace Assets.Scripts.Trainings.Controllers
         public Route Route { get { return route; } }
         public SplitResult[] Splits { get; private set; }
         public UserSplitResult[] Records { get { return Splits?.LastOrDefault()?.results; } }
-        public float RealityLevel { get; set; } = PausePowerResistance;
+        public float RealityLevel { get; set; } = 100;
         public bool Initialized { get; private set; }
         public bool Initializing { get; private set; } 
         public bool Destroying { get; private set; }
@@ -344,7 +344,7 @@ namespace Assets.Scripts.Trainings.Controllers
             yield return null;
             
             route.LoadRouteData(routeData);
-            RealityLevel = PausePowerResistance;
+            RealityLevel = 100;
             lastPlaybackSpeedChange = DateTime.MinValue;
             lastTargetGhostPowerUpdate = DateTime.MinValue;
             lastGhostPowerUpdate = DateTime.MinValue;
@@ -353,15 +353,13 @@ namespace Assets.Scripts.Trainings.Controllers
                  
             if (HasVideo && routeData.useOpticalFlow)
             {                
-                string videourl = routeData.videoUrl;
-
                 uiContainer.ShowLoadingInfoText("reading video metadata...");
                 yield return null;
 
                 // Gives the metadata read 10 s, then continues as if it failed.
                 DateTime startTime = DateTime.UtcNow;
                 bool timeouted = false;
-                VideoInfoReader reader = new VideoInfoReader(videourl);
+                VideoInfoReader reader = new VideoInfoReader(routeData.videoUrl);
                 var task = reader.ReadVideoInfo();
                 while (!task.IsCompleted)
                 {
@@ -469,8 +467,7 @@ namespace Assets.Scripts.Trainings.Controllers
 
             if (IsAR)
             {
-                GameObject roadnumbers = Instantiate(roadSignControllerPrefab, transform);
-                roadSignController = roadnumbers.GetComponent<RoadSignController>();
+                roadSignController = Instantiate(roadSignControllerPrefab, transform).GetComponent<RoadSignController>();
                 roadSignController.Initialize(this);
             }
 
@@ -489,11 +486,11 @@ namespace Assets.Scripts.Trainings.Controllers
 
             foreach(MeshRenderer meshRenderer in route.GetComponentsInChildren<MeshRenderer>())
             {
-                meshRenderer.GetComponent<MeshRenderer>().shadowCastingMode = ShadowCastingMode.Off;
+                meshRenderer.shadowCastingMode = ShadowCastingMode.Off;
 
                 if (meshRenderer.gameObject.name.StartsWith("RouteMesh#"))
                 {
-                    meshRenderer.GetComponent<MeshRenderer>().material = zDepthShadowsMaterial;                    
+                    meshRenderer.material = zDepthShadowsMaterial;                    
 
                     //temp - try to create shadow vertices and triangles
                     Mesh mesh = meshRenderer.gameObject.GetComponent<MeshFilter>().sharedMesh;
@@ -550,8 +547,8 @@ namespace Assets.Scripts.Trainings.Controllers
                             indices[triangleCount + (i / 2 - 1) * 6 + 5] = i / 2 + resize;
                         }
                     }
-                    mesh.vertices = vertices.ToArray();
-                    mesh.SetIndices(indices.ToArray(), MeshTopology.Triangles, 0);
+                    mesh.vertices = vertices;
+                    mesh.SetIndices(indices, MeshTopology.Triangles, 0);
                     mesh.RecalculateBounds();
                     // The collider is removed because it would no longer match the reshaped mesh.
                     Destroy(meshRenderer.gameObject.GetComponent<MeshCollider>());
@@ -822,7 +819,7 @@ namespace Assets.Scripts.Trainings.Controllers
             videoInterpolator.transform.localPosition =
                 new Vector3(0,
                             0,
-                            Camera.main.nearClipPlane + MinVideoPlaybackChangeInterval);
+                            Camera.main.nearClipPlane + 0.1f);
 
             if (!videoInterpolator.Initialized)
             {
@@ -1219,20 +1216,20 @@ namespace Assets.Scripts.Trainings.Controllers
             }
 
             // Looks one second ahead: desiredVideoDistance is where the rider will be after 1 s at
-            // the current speed, and desiredCameraDistance2 is where the video will be after 1 s
+            // the current speed, and futureCameraDistance is where the video will be after 1 s
             // at the current playback speed.
-            float desiredCameraOffset = 1f;
-            float desiredPlaybackSpeed = desiredCameraOffset * mainRider.Speed;
-            float desiredVideoDistance = desiredCameraDistance + desiredPlaybackSpeed; //future distance
+            float lookAheadTime = 1f;
+            float lookAheadDistance = lookAheadTime * mainRider.Speed;
+            float desiredVideoDistance = desiredCameraDistance + lookAheadDistance; //future distance
 
-            float desiredCameraFrame = CameraFrame + desiredCameraOffset * videoPlaybackSpeed * route.VideoFps;
-            float desiredCameraDistance2 = route.GetDistanceForFrame(desiredCameraFrame);
+            float desiredCameraFrame = CameraFrame + lookAheadTime * videoPlaybackSpeed * route.VideoFps;
+            float futureCameraDistance = route.GetDistanceForFrame(desiredCameraFrame);
 
             // Speed is recomputed only when the one-second forecast is worse than the present
             // offset. While the video is already converging, the current speed is kept.
-            if (Mathf.Abs(desiredVideoDistance - desiredCameraDistance2) > Mathf.Abs(cameraDistanceOffset))
+            if (Mathf.Abs(desiredVideoDistance - futureCameraDistance) > Mathf.Abs(cameraDistanceOffset))
             {
-                float desiredVideoFrame = route.GetFrameForDistance(mainRider.RouteDistance + desiredPlaybackSpeed);
+                float desiredVideoFrame = route.GetFrameForDistance(mainRider.RouteDistance + lookAheadDistance);
 
                 float averageVideoSpeed = route.AverageVideoSpeed(mainRiderFrame, desiredVideoFrame);
                 // Playback speed is the rider's speed over the filmed speed for the next stretch.
@@ -1433,8 +1430,7 @@ namespace Assets.Scripts.Trainings.Controllers
 
         public virtual void RemoveNetRiders()
         {
-            // copied because RemoveNetRider() changes netRiders during the loop
-            foreach(int key in new List<int>(netRiders.Keys)) //copy to temp variable because theRemoveNetRider() is modifying netRiders
+            foreach(int key in new List<int>(netRiders.Keys)) //copy to temp variable because RemoveNetRider() is modifying netRiders
             {
                 RemoveNetRider(key);
             }
@@ -1505,8 +1501,7 @@ namespace Assets.Scripts.Trainings.Controllers
 
         public virtual void RemoveVirtualRiders()
         {
-            // copied because RemoveVirtualRider() changes virtualRiders during the loop
-            foreach (int key in new List<int>(virtualRiders.Keys)) //copy to temp variable because theRemoveVirtualRider() is modifying virtualRiders
+            foreach (int key in new List<int>(virtualRiders.Keys)) //copy to temp variable because RemoveVirtualRider() is modifying virtualRiders
             {
                 RemoveVirtualRider(key);
             }
@@ -1674,7 +1669,7 @@ namespace Assets.Scripts.Trainings.Controllers
        
         /// <summary>
         /// Keeps two pacing ghosts around the main rider. It needs at least 100 m ridden and at
-        /// least 100 m left; PausePowerResistance is used here as that distance margin.
+        /// least 100 m left.
         /// </summary>
         private void UpdateGhostRiders()
         {
@@ -1690,13 +1685,13 @@ namespace Assets.Scripts.Trainings.Controllers
                 return;
             }
 
-            if (MainRider.RouteDistance + PausePowerResistance > route.Length)
+            if (MainRider.RouteDistance + 100 > route.Length)
             {
                 RemoveGhostRiders();
                 return;
             }
 
-            if (MainRider.RouteDistance < PausePowerResistance)
+            if (MainRider.RouteDistance < 100)
             {
                 return;
             }
