@@ -15,7 +15,7 @@ namespace Mp4Reader
     /// </summary>
     public class VideoInfoReader
     {
-        private const string InfoBoxType = "udta";
+        private const string UserDataBoxType = "udta";
 
         private static readonly HttpClient client = new HttpClient();
 
@@ -38,7 +38,7 @@ namespace Mp4Reader
 
         /// <summary>
         /// Reads the info into Result, or the failure into Error. A file is read from its path, an
-        /// http(s) url as a stream only up to the info box.
+        /// http(s) url as a stream only up to the user data box.
         /// </summary>
         public Task ReadVideoInfo()
         {
@@ -51,7 +51,7 @@ namespace Mp4Reader
                     using (HttpResponseMessage response = http ? await client.GetAsync(url, HttpCompletionOption.ResponseHeadersRead) : null)
                     using (Stream stream = http ? await response.EnsureSuccessStatusCode().Content.ReadAsStreamAsync() : File.OpenRead(url))
                     {
-                        Result = JsonUtility.FromJson<RouteVideoInfo>(Encoding.UTF8.GetString(ReadInfoBox(stream)));
+                        Result = JsonUtility.FromJson<RouteVideoInfo>(Encoding.UTF8.GetString(ReadUserDataBox(stream)));
                     }
                 }
                 catch (Exception e)
@@ -61,14 +61,14 @@ namespace Mp4Reader
             });
         }
 
-        private static byte[] ReadInfoBox(Stream stream)
+        private static byte[] ReadUserDataBox(Stream stream)
         {
             byte[] header = new byte[8];
             while (true)
             {
                 if (stream.ReadAtLeast(header, 8, false) < 8)
                 {
-                    throw new InvalidDataException("The video has no '" + InfoBoxType + "' box with its info.");
+                    throw new InvalidDataException("The video has no '" + UserDataBoxType + "' box with its info.");
                 }
                 long size = ReadUInt(header, 0, 4);
                 string type = Encoding.ASCII.GetString(header, 4, 4);
@@ -83,7 +83,7 @@ namespace Mp4Reader
                 {
                     size = long.MaxValue;
                 }
-                if (type == InfoBoxType)
+                if (type == UserDataBoxType)
                 {
                     if (size == long.MaxValue)
                     {

@@ -47,10 +47,10 @@ namespace Assets.Scripts.Network
         /// </summary>
         public void Connect(string server)
         {
-            new Thread(() => Read(server)) { IsBackground = true }.Start();
+            new Thread(() => ConnectAndRead(server)) { IsBackground = true }.Start();
         }
 
-        private void Read(string server)
+        private void ConnectAndRead(string server)
         {
             try
             {

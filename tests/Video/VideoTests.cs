@@ -172,7 +172,7 @@ namespace Training.Tests.Video
         }
 
         [Fact]
-        public async Task TheReaderWalksTheTopLevelBoxesToTheInfoBox()
+        public async Task TheReaderWalksTheTopLevelBoxesToTheUserDataBox()
         {
             // The info after a 64-bit sized mdat.
             byte[] large = new byte[] { 0, 0, 0, 1 }.Concat(Encoding.ASCII.GetBytes("mdat"))
