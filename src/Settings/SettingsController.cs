@@ -189,10 +189,10 @@ namespace Assets.Scripts.Settings
             Settings.graphicsQualityLevel = index;
         }
         
-        public void SetUIScaling(int value)
+        public void SetUIScaling(int index)
         {
             // An index past the end of GlobalScalingValues gives 1.
-            Settings.globalScaling = GetUIScaleValue(value);
+            Settings.globalScaling = GetUIScaleValue(index);
             SetGlobalUIScale();
         }
 
@@ -232,9 +232,9 @@ namespace Assets.Scripts.Settings
             Settings.globalScaling = 1;
         }
         
-        private float GetUIScaleValue(int value)
+        private float GetUIScaleValue(int index)
         {
-            return value >= GlobalScalingValues.Length ? 1 : GlobalScalingValues[value];
+            return index >= GlobalScalingValues.Length ? 1 : GlobalScalingValues[index];
         }
     }
 }

@@ -21,7 +21,7 @@ namespace Assets.Scripts.UI
         /// <summary>
         /// Shows the text; it hides again after a few seconds, counted from the last call.
         /// </summary>
-        public void ShowFlasMessage(string text)
+        public void ShowFlashMessage(string text)
         {
             CancelInvoke("Hide");
             message.text = text;

@@ -141,20 +141,20 @@ namespace Assets.Scripts.UI
             // Loading covers training not initialized, shutting down, or networking not ready; the
             // overlay stays up and the rest of Update is skipped.
             bool loading = !routeTrainingController.Initialized || routeTrainingController.Destroying || !messagingController.IsNetworkInitializationCompleted();
-            // Text is shown only once the route controller exists, so the first load keeps
+            // Text is shown only once the route controller is initialized, so the first load keeps
             // whatever text was set elsewhere.
             if (loading && routeTrainingController.Initialized)
             {
-                string s = null;
+                string infoText = null;
                 if (!messagingController.IsNetworkInitializationCompleted())
                 {
-                    s = string.IsNullOrEmpty(s) ? MPInfoString : s + "," + MPInfoString;    
+                    infoText = string.IsNullOrEmpty(infoText) ? MPInfoString : infoText + "," + MPInfoString;    
                 }
                 if (routeTrainingController.Destroying || routeTrainingController.Canceling)
                 {
-                    s = string.IsNullOrEmpty(s) ? UnloadingInfoString : s + "," + UnloadingInfoString;
+                    infoText = string.IsNullOrEmpty(infoText) ? UnloadingInfoString : infoText + "," + UnloadingInfoString;
                 }
-                ShowLoadingInfoText(s + "...");
+                ShowLoadingInfoText(infoText + "...");
             }
             loadingImage.gameObject.SetActive(loading);
             if (loading)
@@ -324,7 +324,7 @@ namespace Assets.Scripts.UI
 
         public DetailAltitudeChart GetDetailAltitudeChart()
         {
-            return detailAltitudeChart.GetComponent<DetailAltitudeChart>();
+            return detailAltitudeChart;
         }
 
         private void UpdateAltitudeCharts()
@@ -371,7 +371,7 @@ namespace Assets.Scripts.UI
         public void OnLapButtonClick()
         {
             routeTrainingController.Lap();
-            flashMessage.ShowFlasMessage("New lap created!");
+            flashMessage.ShowFlashMessage("New lap created!");
         }
 
         public void ShowEndTrainingConfirmationDialog()

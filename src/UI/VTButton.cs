@@ -10,7 +10,7 @@ namespace Assets.Scripts.UI
     /// </summary>
     public class VTButton : Button
     {
-        private float space = 10.0f;
+        private float space = DefaultSpace;
         private const float DefaultSpace = 10.0f;
 
         private bool initialized;
@@ -43,8 +43,8 @@ namespace Assets.Scripts.UI
             {
                 // Example: button 200 wide, icon 20, text 100 gives content 130 and left margin
                 // 35, so the pair is centred.
-                float content = imageRectTransform.rect.width + space + textRectTransform.rect.width;
-                float left = 0.5f * (rectTransform.rect.width - content);
+                float contentWidth = imageRectTransform.rect.width + space + textRectTransform.rect.width;
+                float left = 0.5f * (rectTransform.rect.width - contentWidth);
                 imageRectTransform.Layout(0.0f, 0.5f, 0.0f, 0.5f, left, 0 , 0, 0);
                 textRectTransform.Layout(0, 0.5f, 0, 0.5f, imageRectTransform.GetRight() + space, 0, 0, 0);
             }

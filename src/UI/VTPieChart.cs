@@ -129,7 +129,7 @@ namespace Assets.Scripts.UI
 
         private void Clear()
         {
-            // Clears the texture at Start so it stays transparent until the first data arrives.
+            // Clears the texture to transparent: at Start, and when all data values are zero.
             for (int x = 0; x < image.sprite.texture.width; x++)
                 for (int y = 0; y < image.sprite.texture.height; y++)
                     image.sprite.texture.SetPixel(x, y, Color.clear);

@@ -123,10 +123,10 @@ namespace Assets.Scripts.UI.AltitudeCharts
             Color color;
             // Dividing by width minus one puts the last pixel exactly at the route end; e.g. a
             // width of 1001 over 10000 m gives 10 m per pixel.
-            var routePixelsToDistance = route.Length / (altitudeTexture.width - 1);
+            var distancePerPixel = route.Length / (altitudeTexture.width - 1);
             for (var i = 0; i < altitudeTexture.width; i++)
             {
-                distance = i * routePixelsToDistance;
+                distance = i * distancePerPixel;
                 altitude = route.GetAltitude(distance);
                 slope = route.GetSlope(distance);
 
@@ -298,14 +298,12 @@ namespace Assets.Scripts.UI.AltitudeCharts
                 rect.height * normalizedy * UIUtils.GetScale(settings.GlobalScale));
         }
 
-        protected override GameObject CreatePinInstance(int id, float distance, bool dragable = false)
+        protected override GameObject CreatePinInstance(int id, float distance, bool draggable = false)
         {
-            Rect rect = chartImage.rectTransform.rect;
-
             // place in center and set at the right position after are frames, to reduce artifacts
             GameObject pin = Instantiate(riderPrefab, ridersCanvas.transform);
 
-            if (dragable)
+            if (draggable)
             {
                 // Only real riders get the tag that allows dragging.
                 pin.tag = "Dragable";
@@ -370,8 +368,8 @@ namespace Assets.Scripts.UI.AltitudeCharts
         private float NormalizedAltitude(float altitude)
         {
             float minAlt = route.MinAltitude;
-            float maxAlt = route.MaxAltitude - minAlt;
-            float normalizedAlt = maxAlt != 0 ? (altitude - minAlt) / maxAlt : 0;
+            float altitudeRange = route.MaxAltitude - minAlt;
+            float normalizedAlt = altitudeRange != 0 ? (altitude - minAlt) / altitudeRange : 0;
             return 0.25f + 0.75f * normalizedAlt;
         }
 
@@ -379,14 +377,14 @@ namespace Assets.Scripts.UI.AltitudeCharts
         {
             Vector2 pos;
 
-            var chartSize = GetComponent<RectTransform>();
-            if (chartSize == null)
+            var chartTransform = GetComponent<RectTransform>();
+            if (chartTransform == null)
             {
                 return;
             }
             phoneSize = true;
             // Zero width with anchors keeps the stretched width; height becomes 40.
-            chartSize.sizeDelta = new Vector2(0, 40);
+            chartTransform.sizeDelta = new Vector2(0, 40);
 
             routeInfo.RouteLength.GetComponent<RectTransform>().localScale = PhoneScale;
             routeInfo.RouteName.enabled = false;

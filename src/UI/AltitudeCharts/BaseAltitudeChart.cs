@@ -46,17 +46,17 @@ namespace Assets.Scripts.UI.AltitudeCharts
             }
 
             // A copy is taken so filtering cannot alter the controller's dictionary.
-            Dictionary<int, IRouteRider> realRiders = new Dictionary<int, IRouteRider>(trainingController.GetAllRiders(false));
+            Dictionary<int, IRouteRider> riders = new Dictionary<int, IRouteRider>(trainingController.GetAllRiders(false));
 
-            if (realRiders.Count > 0)
+            if (riders.Count > 0)
             {
-                realRiders = FilterRiders(realRiders, mainRider.ID);
+                riders = FilterRiders(riders, mainRider.ID);
 
-                CheckRemoveRiders(realRiders);
+                CheckRemoveRiders(riders);
 
-                foreach (int id in realRiders.Keys)
+                foreach (int id in riders.Keys)
                 {
-                    IRouteRider rider = realRiders[id];
+                    IRouteRider rider = riders[id];
                     float distance = rider.RouteDistance;
 
                     // A pin hidden earlier is reused by CheckShowPin, which also registers it,
@@ -78,7 +78,7 @@ namespace Assets.Scripts.UI.AltitudeCharts
             else
             {
                 // With no riders every pin is hidden, to be reused when its rider returns.
-                CheckRemoveRiders(realRiders);
+                CheckRemoveRiders(riders);
             }
         }
 
@@ -145,7 +145,7 @@ namespace Assets.Scripts.UI.AltitudeCharts
 
         protected abstract void PositionRider(int id, float distance);
 
-        protected abstract GameObject CreatePinInstance(int id, float distance, bool dragable = false);
+        protected abstract GameObject CreatePinInstance(int id, float distance, bool draggable = false);
 
     }
 }

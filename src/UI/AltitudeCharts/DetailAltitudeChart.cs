@@ -128,7 +128,7 @@ namespace Assets.Scripts.UI.AltitudeCharts
                 (rect.y + rect.height * normalizedy) * scale);
         }
 
-        protected override GameObject CreatePinInstance(int id, float distance, bool dragable = false)
+        protected override GameObject CreatePinInstance(int id, float distance, bool draggable = false)
         {
             GameObject pin = Instantiate(riderPrefab, ridersCanvas.transform);
             pin.GetComponent<RiderPinScript>().Id = id;

@@ -26,14 +26,14 @@ namespace Assets.Scripts.UI.Dialog
 
             if(routeTrainingController.OnlineRaceStartUTC.HasValue)
             {
-                var startTime = TimeSpan.FromSeconds(routeTrainingController.OnlineRaceStartUTC.Value.Subtract(UtcTimeSource.Now).TotalSeconds);
+                var timeToStart = TimeSpan.FromSeconds(routeTrainingController.OnlineRaceStartUTC.Value.Subtract(UtcTimeSource.Now).TotalSeconds);
                 // One second is added so the display does not read zero while time remains, for
                 // example 0.4 s left shows as 1.4.
-                this.CountDownText.text = TimeFormatter.Format(startTime.TotalSeconds + 1, TimeFormat.Style1);
+                this.CountDownText.text = TimeFormatter.Format(timeToStart.TotalSeconds + 1, TimeFormat.Style1);
 
                 // When the start time is reached, the warm-up ride ends, the route ride starts and
                 // the dialog closes. The return skips anything after this point in the frame.
-                if (startTime.TotalSeconds <= 0)
+                if (timeToStart.TotalSeconds <= 0)
                 {
                     trainingController.FinishRide();
                     routeTrainingController.StartRide();

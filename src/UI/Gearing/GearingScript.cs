@@ -147,25 +147,25 @@ namespace Assets.Scripts.UI.Gearing
             {
                 if (horizontal)
                 {
-                    var gameObject = Instantiate(markerPrefab,
+                    var marker = Instantiate(markerPrefab,
                         new Vector3(
                             (markersCanvas.transform.position.x + (i * gearWidth) * UIUtils.GetScale(settings.GlobalScale)),
                             markersCanvas.transform.position.y),
                         markersCanvas.transform.rotation,
                         markersCanvas.transform);
 
-                    markerGameObjects.Add(gameObject);
+                    markerGameObjects.Add(marker);
                 }
                 else
                 {
-                    var gameObject = Instantiate(markerPrefab,
+                    var marker = Instantiate(markerPrefab,
                         new Vector3(
                             markersCanvas.transform.position.x,
                             (markersCanvas.transform.position.y + (i * gearWidth) * UIUtils.GetScale(settings.GlobalScale))),
                         markersCanvas.transform.rotation,
                         markersCanvas.transform);
 
-                    markerGameObjects.Add(gameObject);
+                    markerGameObjects.Add(marker);
                 }
             }
         }

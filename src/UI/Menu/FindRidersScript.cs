@@ -19,8 +19,8 @@ namespace Assets.Scripts.UI.Menu
 		/// </summary>
 		private const int SearchResultsLimit = 3;
 		private const float resultHeight = 44f; //the height of each results
-		private const float top = 75f;
-		private const float bottom = 30f;
+		private const float topPadding = 75f;
+		private const float bottomPadding = 30f;
 
 		/// <summary>
 		/// Controller for settings, which contains global settings, so we don't duplicate it.
@@ -162,7 +162,7 @@ namespace Assets.Scripts.UI.Menu
 			script.LoadAvatar(rider.UserID);
 			script.AvatarBackground.color = rider.Color;
 
-			var distanceParts = VTUnits.FormatDistanceParts((float) rider.RouteDistance,
+			var distanceParts = VTUnits.FormatDistanceParts(rider.RouteDistance,
 				settingsController.Settings.UnitSystem);
 
 			script.RiderRouteDistance.text = distanceParts[0];
@@ -184,14 +184,14 @@ namespace Assets.Scripts.UI.Menu
 		/// <param name="riderId">Rider identifier.</param>
 		private void FollowRider(int riderId)
 		{
-			var newRoute =
+			var followedRider =
 				trainingController.GetAllRouteRiders(false)
 					.SingleOrDefault(r => r.ID == riderId);
 
-			if (newRoute == null) return;
+			if (followedRider == null) return;
 
 			// Following a rider moves the main rider to that rider's route distance.
-			trainingController.MainRider.RouteDistance = newRoute.RouteDistance;
+			trainingController.MainRider.RouteDistance = followedRider.RouteDistance;
 
 			menuScript.Hide();
 		}
@@ -205,7 +205,7 @@ namespace Assets.Scripts.UI.Menu
 			var panelRectTransform = panel.GetComponent<RectTransform>();
 			var size = panelRectTransform.sizeDelta;
 			// For example, 3 results give 3 * 44 + 75 + 30 = 237.
-			size.y = numberOfResults * resultHeight + top + bottom;
+			size.y = numberOfResults * resultHeight + topPadding + bottomPadding;
 			panelRectTransform.sizeDelta = size;
 		}
 

@@ -87,7 +87,7 @@ namespace Assets.Scripts.UI.Menu
 						RiderAvatar.gameObject.SetActive(false);
 					}
 				},
-				1
+				(int)DownloadManager.AvatarSize.Small
 			));
 		}
 	}

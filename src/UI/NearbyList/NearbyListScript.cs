@@ -62,7 +62,7 @@ namespace Assets.Scripts.UI.NearbyList
         {
             foreach (var key in displayedDetailViews.Keys)
             {
-                Destroy(displayedDetailViews[key].gameObject);
+                Destroy(displayedDetailViews[key]);
             }
         }
 
@@ -127,46 +127,46 @@ namespace Assets.Scripts.UI.NearbyList
             // and a stale one would otherwise stay in the canvas.
             CheckRemoveRiders(displayedDetailViews, ridersToUpdate);
 
-            foreach (var ride in ridersToUpdate)
+            foreach (var rider in ridersToUpdate)
             {
-                GameObject nearbyRider = displayedDetailViews.ContainsKey(ride.ID) ?
-                    displayedDetailViews[ride.ID] : Instantiate(nearbyRiderPrefab, nearbyRidersCanvas.transform);
+                GameObject nearbyRider = displayedDetailViews.ContainsKey(rider.ID) ?
+                    displayedDetailViews[rider.ID] : Instantiate(nearbyRiderPrefab, nearbyRidersCanvas.transform);
 
                 // check if has correct script attached
                 var script = nearbyRider.GetComponent<NearbyRiderDetailItem>();
 
                 // update distance
-                script.RouteDistance = ride.RouteDistance;
+                script.RouteDistance = rider.RouteDistance;
 
                 // update name
-                script.RiderName.text = ride.Name;
+                script.RiderName.text = rider.Name;
 
                 // update rider image color
-                script.RiderImage.color = ride.Color;
+                script.RiderImage.color = rider.Color;
 
                 // default background color
                 var backgroundColor = script.BackgroundImage.color;
 
                 // if the rider is not me
-                if (ride.ID != trainingController.MainRider.ID)
+                if (rider.ID != trainingController.MainRider.ID)
                 {
                     // IndexOf follows the order of ridersToUpdate, not the final on-screen order
                     // set by SortItems, so the stripes can come out uneven after sorting.
-                    backgroundColor.a = (ridersToUpdate.IndexOf(ride) % 2 == 1) ? DetailDarkItemOpacity : DetailLightItemOpacity;
+                    backgroundColor.a = (ridersToUpdate.IndexOf(rider) % 2 == 1) ? DetailDarkItemOpacity : DetailLightItemOpacity;
 
-                    SetDistanceDifference(script, ride.RouteDistance);
+                    SetDistanceDifference(script, rider.RouteDistance);
                     // SetAvatar returns early after the first attempt, so calling it every tick
                     // starts at most one download per view.
-                    SetAvatar(script, ride.AvatarURL);
+                    SetAvatar(script, rider.AvatarURL);
                 }
                 else
                 {
                     // ignore alpha, because I am always on the top and I want to have blue I will use this:
-                    backgroundColor = (Color)VTColor.Blue;
+                    backgroundColor = VTColor.Blue;
 
                     // setting color of rider image
-                    script.RiderImage.color = ride.Color;
-                    SetAvatar(script, ride.AvatarURL);
+                    script.RiderImage.color = rider.Color;
+                    SetAvatar(script, rider.AvatarURL);
                     script.RiderDistanceDifference.gameObject.SetActive(false);
                     script.Units.gameObject.SetActive(false);
                     
@@ -181,17 +181,17 @@ namespace Assets.Scripts.UI.NearbyList
                 // Power as a percentage of FTP, for example 250 W at an FTP of 200 gives 125. When
                 // FTP is zero this divides by zero, so the text check below guards the output
                 // instead.
-                float currentFtp =
-                    (float)ride.GetCurrentValue(SampleType.Power, out available)
-                    / ride.FTP
+                float ftpPercentage =
+                    (float)rider.GetCurrentValue(SampleType.Power, out available)
+                    / rider.FTP
                     * 100f;
 
-                script.RiderFTP.text = available && ride.FTP != 0f ? currentFtp.ToString("0") : "N/A";
+                script.RiderFTP.text = available && rider.FTP != 0f ? ftpPercentage.ToString("0") : "N/A";
 
                 // Reused views are already stored; only new instances are registered under the
                 // rider ID.
-                if (!displayedDetailViews.ContainsKey(ride.ID))
-                    displayedDetailViews.Add(ride.ID, nearbyRider.gameObject);
+                if (!displayedDetailViews.ContainsKey(rider.ID))
+                    displayedDetailViews.Add(rider.ID, nearbyRider);
             }
 
             //Sort items according to their distance to me
@@ -235,7 +235,7 @@ namespace Assets.Scripts.UI.NearbyList
                         script.AvatarState = NearbyRiderDetailItem.AvatarDownloadState.Failed;
                     }
                 },
-                1
+                (int)DownloadManager.AvatarSize.Small
             ));
         }
 

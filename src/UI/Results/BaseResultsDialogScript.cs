@@ -173,7 +173,7 @@ namespace Assets.Scripts.UI.Results
                 {
                     avatar.gameObject.SetActive(false);
                 }
-            }, 1));
+            }, (int)DownloadManager.AvatarSize.Small));
         }
 
         public virtual void Destroy()

@@ -8,16 +8,16 @@ namespace Assets.Scripts.UI.Results
     public class ResultsWrapperScript : MonoBehaviour
     {
         public RouteTrainingController trainingController;
-        private bool set;
+        private bool chosen;
 
         private void Start()
         {
-            set = false;
+            chosen = false;
         }
 
         private void Update()
         {
-            if (set)
+            if (chosen)
             {
                 return;
             }
@@ -26,7 +26,7 @@ namespace Assets.Scripts.UI.Results
             {
                 GetComponent<RouteResultsDialogScript>().enabled = !trainingController.OnlineRace;
                 GetComponent<OnlineRaceResultsDialogScript>().enabled = trainingController.OnlineRace;
-                set = true;
+                chosen = true;
             }
         }
 

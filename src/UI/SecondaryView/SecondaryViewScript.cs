@@ -87,13 +87,13 @@ namespace Assets.Scripts.UI.SecondaryView
                     // The placeholder takes the map's place in the pager before the map leaves it,
                     // so pager layout and sibling order stay the same.
                     AddObjectToPager(placeholder);
-                    AddOjbectToSecondaryView(mapObject);
+                    AddObjectToSecondaryView(mapObject);
                     routeTrainingController.GetComponentInChildren<MapController>().SecondaryViewMode = true;
                     break;
                 case TrainingPagerController.Page.Video:
                     logger.Info("Showing video, add map to secondary view");
                     AddObjectToPager(placeholder);
-                    AddOjbectToSecondaryView(mapObject);
+                    AddObjectToSecondaryView(mapObject);
                     routeTrainingController.GetComponentInChildren<MapController>().SecondaryViewMode = true;
                     break;
             }
@@ -108,7 +108,7 @@ namespace Assets.Scripts.UI.SecondaryView
             }
         }
 
-        private void AddOjbectToSecondaryView(GameObject go)
+        private void AddObjectToSecondaryView(GameObject go)
         {
             go.transform.SetParent(secondaryView.transform);
             // The map is sized to fill the secondary view canvas.

@@ -164,8 +164,7 @@ namespace Assets.Scripts.UI.Splits
 
         protected UserSplitResult GetLeader()
         {
-            var r = AllResults;
-            return r?.FirstOrDefault();
+            return AllResults?.FirstOrDefault();
         }
 
         public virtual void Destroy()
@@ -259,7 +258,7 @@ namespace Assets.Scripts.UI.Splits
                 CurrentSplit = null;
             else
             {
-                var riderDistance = (float)mainRider.RouteDistance;
+                var riderDistance = mainRider.RouteDistance;
                 // Picks the first split whose display window contains the rider, exclusive at both
                 // ends: with a split at 2000 the window is 1500 to 2000.
                 CurrentSplit = trainingController.Splits.FirstOrDefault(s => riderDistance > s.distance - SplitDisplayDistance && riderDistance < s.distance);
@@ -329,19 +328,19 @@ namespace Assets.Scripts.UI.Splits
             return ratio >= RatioLimit;
         }
 
-        private float GetResultsWidth(int panel, int result, int columns)
+        private float GetResultsWidth(int panelWidth, int resultWidth, int columns)
         {
             // Width is the panel plus each column, plus a margin on each side of every column, all
             // scaled. For example, 2 columns at scale 1 give 368 + 622 + 12 = 1002.
-            var width = panel * UIUtils.GetScale(settings.GlobalScale) + columns * result * UIUtils.GetScale(settings.GlobalScale) +
+            var width = panelWidth * UIUtils.GetScale(settings.GlobalScale) + columns * resultWidth * UIUtils.GetScale(settings.GlobalScale) +
                         (columns + 1) * ResultsMargin * UIUtils.GetScale(settings.GlobalScale);
             return phoneSize ? width * PhoneScale : width;
         }
 
-        private void GetPanelResultWidth(out int panel, out int result, float ratio = 1)
+        private void GetPanelResultWidth(out int panelWidth, out int resultWidth, float ratio = 1)
         {
-            panel = Mathf.FloorToInt((phoneSize ? PhonePanelWidth : PanelWidth) * ratio);
-            result = Mathf.FloorToInt((phoneSize ? PhoneResultWidth : ResultWidth) * ratio);
+            panelWidth = Mathf.FloorToInt((phoneSize ? PhonePanelWidth : PanelWidth) * ratio);
+            resultWidth = Mathf.FloorToInt((phoneSize ? PhoneResultWidth : ResultWidth) * ratio);
         }
 
         protected int GetTakeResultsCount()

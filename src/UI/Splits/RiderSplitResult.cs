@@ -73,8 +73,6 @@ namespace Assets.Scripts.UI.Splits
         {
             var backgroundImage = GetComponent<Image>();
             var background = Resources.Load(Leader ? LeaderBackground : ResultBackground) as Texture2D;
-            background.GetInstanceID();
-            backgroundImage.GetInstanceID();
             backgroundImage.sprite = Sprite.Create(background, new Rect(0, 0, background.width, background.height), new Vector2());
             backgroundImage.color = MainRider ? VTColor.Blue : Leader ? Color.white : VTColor.Black;
         }

@@ -24,13 +24,13 @@ namespace Assets.Scripts.UI.Splits
                     // this result.
                     if (CheckContinuousRank(r, results.ToArray()))
                     {
-                        var sr = r.position;
+                        var position = r.position;
                         // Positions above 100 are skipped, so the search goes on to later results.
-                        if (sr > 100)
+                        if (position > 100)
                         {
                             continue;
                         }
-                        return sr > 0 ? sr : 1;
+                        return position > 0 ? position : 1;
                     }
                     return -GetPreviousRank(r, results.ToArray());
                 }

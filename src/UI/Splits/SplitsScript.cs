@@ -21,7 +21,7 @@ namespace Assets.Scripts.UI.Splits
         {
             System.Collections.Generic.List<Assets.Scripts.Routes.Splits.UserSplitResult> results = base.GetResultsToDisplay();
 
-            Assets.Scripts.Routes.Splits.UserSplitResult mainRider = new Assets.Scripts.Routes.Splits.UserSplitResult(trainingController.MainRider.UserID,
+            Assets.Scripts.Routes.Splits.UserSplitResult mainRiderResult = new Assets.Scripts.Routes.Splits.UserSplitResult(trainingController.MainRider.UserID,
                                                                                                                        trainingController.MainRider.Name,
                                                                                                                        trainingController.Training.RunningTime,
                                                                                                                        -1, true, "");
@@ -29,11 +29,11 @@ namespace Assets.Scripts.UI.Splits
             // them after the base results.
             if (trainingController.Training.RunningTime < GetLeader().time)
             {
-                results.Insert(0, mainRider);
+                results.Insert(0, mainRiderResult);
             }
             else
             {
-                results.Add(mainRider);
+                results.Add(mainRiderResult);
             }
 
             // Skip(1) leaves out the leader, which the sorted list holds at index 0; only slower

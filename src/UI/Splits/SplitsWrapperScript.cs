@@ -11,16 +11,16 @@ namespace Assets.Scripts.UI.Splits
     public class SplitsWrapperScript : MonoBehaviourWithLog
     {
         public RouteTrainingController trainingController;
-        private bool set;
+        private bool chosen;
 
         private void Start()
         {
-            set = false;
+            chosen = false;
         }
 
         private void Update()
         {
-            if (set)
+            if (chosen)
             {
                 return;
             }
@@ -33,7 +33,7 @@ namespace Assets.Scripts.UI.Splits
                 GetComponent<SplitsScript>().enabled = !trainingController.OnlineRace 
                                                        && trainingController.RaceMode;
                 logger.Info($"Setting splits: online race = {trainingController.OnlineRace}, racemode = {trainingController.RaceMode}");
-                set = true;
+                chosen = true;
             }
         }
 

@@ -231,17 +231,17 @@ namespace Assets.Scripts.UI.Statistics
             view.MaxSpeed.text = maxSpeedParts[0];
 
             // Slope
-            string[] avgSlope = VTUnits.FormatSlopeParts(trainingController.Route.AverageSlope);
-            view.AvgSlope.text = avgSlope[0];
+            string[] avgSlopeParts = VTUnits.FormatSlopeParts(trainingController.Route.AverageSlope);
+            view.AvgSlope.text = avgSlopeParts[0];
 
-            string[] maxSlope = VTUnits.FormatSlopeParts(trainingController.Route.MaxSlope);
-            view.MaxSlope.text = maxSlope[0];
+            string[] maxSlopeParts = VTUnits.FormatSlopeParts(trainingController.Route.MaxSlope);
+            view.MaxSlope.text = maxSlopeParts[0];
 
             // Heart Rate
-            double avgHR = mainRider.GetAverageValue(SampleType.HeartRate);
-            if (!Double.IsNaN(avgHR))
+            double avgHeartRate = mainRider.GetAverageValue(SampleType.HeartRate);
+            if (!Double.IsNaN(avgHeartRate))
             {
-                var avgHeartRateParts = VTUnits.FormatHeartRateParts(avgHR);
+                var avgHeartRateParts = VTUnits.FormatHeartRateParts(avgHeartRate);
                 view.AvgHeartRate.text = avgHeartRateParts[0];
             }
             else
@@ -297,10 +297,10 @@ namespace Assets.Scripts.UI.Statistics
                 view.TSS.text = NotAvailable;
             }
 
-            double fi = mainRider.IntensityFactor;
-            if (!Double.IsNaN(fi))
+            double intensityFactor = mainRider.IntensityFactor;
+            if (!Double.IsNaN(intensityFactor))
             {
-                view.IF.text = fi.ToString("0.00");
+                view.IF.text = intensityFactor.ToString("0.00");
             }
             else
             {
